@@ -1,0 +1,10 @@
+using System;
+
+namespace Dralevio.JsonRPC
+{
+	[AttributeUsage(AttributeTargets.Method, Inherited = true, AllowMultiple = false)]
+	public class RPCIgnoreAttribute : Attribute
+	{
+
+	}
+}

@@ -1,0 +1,7 @@
+namespace Dralevio.Data
+{
+	public interface IRowBase
+	{
+		object _Key { get; }
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+namespace GarmeVan.WebView.Contracts
+{
+    public interface IJavaScriptEngine
+    {
+        System.Func<string, string> OnRpcCall { get; set; }
+        void ExecuteScript(string script);
+    }
+}
