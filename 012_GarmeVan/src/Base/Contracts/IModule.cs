@@ -1,0 +1,7 @@
+namespace GarmeVan.Base.Contracts
+{
+    public interface IModule
+    {
+        void Initialize();
+    }
+}

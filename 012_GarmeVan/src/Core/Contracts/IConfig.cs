@@ -1,0 +1,9 @@
+namespace GarmeVan.Core.Contracts
+{
+    public interface IConfig
+    {
+        string GetConfigPath();
+
+        string GetConfigContent();
+    }
+}

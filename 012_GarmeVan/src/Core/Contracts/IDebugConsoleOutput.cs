@@ -1,0 +1,7 @@
+namespace GarmeVan.Core.Contracts
+{
+    public interface IDebugConsoleOutput
+    {
+        void WriteLine(string text);
+    }
+}

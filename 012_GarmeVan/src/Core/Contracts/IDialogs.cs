@@ -1,0 +1,7 @@
+namespace GarmeVan.Core.Contracts
+{
+    public interface IDialogs
+    {
+        int MaxAllowedWindows { get; }
+    }
+}

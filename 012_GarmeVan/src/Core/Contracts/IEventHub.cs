@@ -1,0 +1,9 @@
+using System;
+
+namespace GarmeVan.Core.Contracts
+{
+    public interface IEventHub
+    {
+        void Subscribe(string topic, Action<object> handler);
+    }
+}

@@ -1,0 +1,7 @@
+namespace GarmeVan.Core.Contracts
+{
+    public interface IFileIcon
+    {
+        string GetUrl(string filePathOrExtension, bool extensionOnly);
+    }
+}

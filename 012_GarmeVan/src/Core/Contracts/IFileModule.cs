@@ -1,0 +1,7 @@
+namespace GarmeVan.Core.Contracts
+{
+    public interface IFileModule
+    {
+        string GetAssociatedExecutable(string filePath);
+    }
+}

@@ -1,0 +1,9 @@
+using Newtonsoft.Json.Linq;
+
+namespace GarmeVan.Core.Contracts
+{
+    public interface IGarmeVanLegacyConfig
+    {
+        JObject Config { get; }
+    }
+}

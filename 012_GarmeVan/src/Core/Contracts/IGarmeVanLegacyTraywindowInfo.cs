@@ -1,0 +1,9 @@
+namespace GarmeVan.Core.Contracts
+{
+    public interface IGarmeVanLegacyTraywindowInfo
+    {
+        long Height { get; }
+
+        bool Visible { get; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace GarmeVan.Core.Contracts
+{
+    public interface IProcessInputHandler
+    {
+        event Func<string, bool> InputLineRead;
+
+        void Exit();
+    }
+}

@@ -1,0 +1,7 @@
+namespace GarmeVan.Core.Contracts
+{
+    public interface ISchemes
+    {
+        bool IsSchemeAllowed(string scheme);
+    }
+}

@@ -1,0 +1,9 @@
+namespace GarmeVan.Core.Contracts
+{
+    public interface ISiteRemote
+    {
+        IBlackboard Blackboard { get; }
+
+        RegistrationData GetRegistrationData();
+    }
+}

@@ -1,0 +1,7 @@
+namespace GarmeVan.Core.Contracts
+{
+    public interface IStringTable
+    {
+        string GetString(string id);
+    }
+}

@@ -1,0 +1,11 @@
+namespace GarmeVan.Core.Contracts
+{
+    public interface ISystem
+    {
+        void Logoff();
+
+        void Shutdown();
+
+        void Restart();
+    }
+}

@@ -1,0 +1,6 @@
+namespace GarmeVan.Core.Contracts
+{
+    public interface IView
+    {
+    }
+}

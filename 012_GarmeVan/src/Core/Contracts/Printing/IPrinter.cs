@@ -1,0 +1,7 @@
+namespace GarmeVan.Core.Contracts.Printing
+{
+    public interface IPrinter
+    {
+        void PrintPdf(string pdfPath, string jobName, PrintSettings settings);
+    }
+}

@@ -1,0 +1,13 @@
+namespace GarmeVan.Core.Contracts
+{
+    public struct Rect
+    {
+        public int Left;
+
+        public int Top;
+
+        public int Right;
+
+        public int Bottom;
+    }
+}

@@ -1,0 +1,7 @@
+namespace GarmeVan.Core.Contracts.SkLegacy
+{
+    public interface ISiteSkin
+    {
+        bool TaskbarVisible { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace GarmeVan.Core.Contracts
+{
+    public enum SurfAreaRestriction
+    {
+        Allowed = 0,
+        DirectoryStartpage = 1
+    }
+}
