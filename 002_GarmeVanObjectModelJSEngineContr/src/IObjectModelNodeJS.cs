@@ -19,6 +19,7 @@ namespace GarmeVan.ObjectModelJSEngine.Contracts
 
     public interface IObjectModelWebView : IObjectModelJSEngine, IWebView
     {
+        new int ID { get; }
         BrowserType BrowserType { get; }
         IWebView WebView { get; }
     }

@@ -16,7 +16,7 @@ namespace GarmeVan.WebView
 		public IWebView Create(BrowserType type, WebViewCreationParams parameters)
 		{
 			switch (type) {
-			case BrowserType.IE:
+			case BrowserType.InternetExplorer:
 				throw new Exception("InternetExplorer is not supported right now.");
 			case BrowserType.Chromium:
 			default:
@@ -26,7 +26,7 @@ namespace GarmeVan.WebView
 
 		public IWebView Create(BrowserType type, int viewId) {
 			switch (type) {
-				case BrowserType.IE:
+				case BrowserType.InternetExplorer:
 					throw new Exception("InternetExplorer is not supported right now.");
 				case BrowserType.Chromium:
 				default:

@@ -27,7 +27,7 @@ namespace GarmeVan.WebView.Contracts
         void Perform(string messageId, JArray args);
     }
 
-    public interface ICancelRequestHandler
+    public interface ICancelRequestHandler : ICefRPCMethodHandler, IDisposable
     {
         void RegisterCancelableRequest(string requestId, Action action);
 

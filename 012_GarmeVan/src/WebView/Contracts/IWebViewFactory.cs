@@ -10,6 +10,7 @@ namespace GarmeVan.WebView.Contracts
     public enum BrowserType
     {
         InternetExplorer=0,
+        Popup=1,
         WinRTWebView=2,
         Chromium=3
     }

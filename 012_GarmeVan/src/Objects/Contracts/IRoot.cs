@@ -1,0 +1,10 @@
+using Dralevio.JsonRPC;
+
+namespace GarmeVan.Objects.Contracts
+{
+    [RPCInterface("system.root")]
+    public interface IRoot
+    {
+        string sendMessage(string message);
+    }
+}

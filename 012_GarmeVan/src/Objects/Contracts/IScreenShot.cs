@@ -1,0 +1,11 @@
+using Dralevio.JsonRPC;
+using Newtonsoft.Json.Linq;
+
+namespace GarmeVan.Objects.Contracts
+{
+    [RPCInterface("system.screenShot")]
+    public interface IScreenShot
+    {
+        void captureScreen(string filePath, JObject settings, int callbackId);
+    }
+}

@@ -1,0 +1,10 @@
+using Dralevio.JsonRPC;
+
+namespace GarmeVan.Objects.Contracts
+{
+    [RPCInterface("system.screens")]
+    public interface IScreens
+    {
+        IScreen[] GetScreens();
+    }
+}

@@ -1,0 +1,9 @@
+namespace GarmeVan.Objects.Contracts.Network
+{
+    public enum DownloadDeniedReason
+    {
+        downloadsAreDisabled,
+        downloadSizeNotAllowed,
+        downloadSourceNotAllowed
+    }
+}

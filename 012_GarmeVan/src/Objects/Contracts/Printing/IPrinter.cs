@@ -1,0 +1,9 @@
+using Dralevio.JsonRPC;
+
+namespace GarmeVan.Objects.Contracts.Printing
+{
+    [RPCInterface("system.printing.printer")]
+    public interface IPrinter
+    {
+    }
+}

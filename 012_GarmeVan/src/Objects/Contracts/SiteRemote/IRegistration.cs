@@ -1,0 +1,11 @@
+using Dralevio.JsonRPC;
+using GarmeVan.Core.Contracts;
+
+namespace GarmeVan.Objects.Contracts.SiteRemote
+{
+    [RPCInterface("system.siteRemote.registration")]
+    public interface IRegistration
+    {
+        RegistrationData getConnectionInfo();
+    }
+}
