@@ -57,6 +57,11 @@ namespace Dralevio.JsonRPC
 		/// If true the client is connected to the server.
 		/// </summary>
 		private bool isConnected = false;
+
+		/// <summary>
+		/// UTF-8 decoder keeping a character split across received chunks.
+		/// </summary>
+		private Decoder decoder = Encoding.UTF8.GetDecoder();
 		#endregion
 
 		#region instance constructor
@@ -284,6 +289,13 @@ namespace Dralevio.JsonRPC
 					return;
 				}
 
+				// received all data we have ok data (before the next receive, so chunks stay in order)
+				var chars = new char[decoder.GetCharCount(args.Buffer, args.Offset, args.BytesTransferred)];
+				string message = new string(chars, 0, decoder.GetChars(args.Buffer, args.Offset, args.BytesTransferred, chars, 0));
+
+				if (OnMessageReceived != null)
+					OnMessageReceived(this, message);
+
 				// async. receive the next data
 				SocketAsyncEventArgs eventArgs = new SocketAsyncEventArgs();
 				var b = new byte[ReceiveBufferLength];
@@ -296,12 +308,6 @@ namespace Dralevio.JsonRPC
 				if (!socket.ReceiveAsync(eventArgs))
 					// the complete event fire synchronously
 					Receive(eventArgs);
-
-				// received all data we have ok data
-				string message = Encoding.UTF8.GetString(args.Buffer, args.Offset, args.BytesTransferred);
-
-				if (OnMessageReceived != null)
-					OnMessageReceived(this, message);
 			}
 		}
 		#endregion

@@ -37,6 +37,11 @@ namespace Dralevio.JsonRPC
 		/// The list of clients where key is client id and value is connected client socket.
 		/// </summary>
 		private Dictionary<int, Socket> connectedClients = new Dictionary<int, Socket>();
+
+		/// <summary>
+		/// The UTF-8 decoder of each client, keeping a character split across received chunks.
+		/// </summary>
+		private Dictionary<int, Decoder> decoders = new Dictionary<int, Decoder>();
 		#endregion
 
 		#region events
@@ -236,6 +241,7 @@ namespace Dralevio.JsonRPC
 
 					// remove client from list
 					connectedClients.Remove(clientId);
+					decoders.Remove(clientId);
 				}
 			}
 
@@ -322,7 +328,7 @@ namespace Dralevio.JsonRPC
 		{
 			Socket clientSocket = e.AcceptSocket;
 
-			if (clientSocket.Connected)
+			if (e.SocketError == SocketError.Success && clientSocket.Connected)
 			{
 				// check if the client is accepted
 				bool acceptClient = true;
@@ -346,7 +352,10 @@ namespace Dralevio.JsonRPC
 
 				// add client to the collection
 				lock (connectedClients)
+				{
 					connectedClients.Add(cliendId, clientSocket);
+					decoders.Add(cliendId, Encoding.UTF8.GetDecoder());
+				}
 
 				// create an event arguments to handle received data
 				SocketAsyncEventArgs recieveEventArgs = new SocketAsyncEventArgs();
@@ -385,12 +394,14 @@ namespace Dralevio.JsonRPC
 
 			// find client
 			Socket clientSocket;
+			Decoder decoder;
 
 			lock (connectedClients)
 			{
 				if (connectedClients.TryGetValue(clientId, out clientSocket) == false)
 					// the requested client is no more connected
 					return;
+				decoder = decoders[clientId];
 			}
 
 			// check if all data has been transfered and the connection has been closed
@@ -403,6 +414,14 @@ namespace Dralevio.JsonRPC
 				// we can not read anymore so we return
 				return;
 			}
+
+			// we read all data (before the next receive, so chunks stay in order)
+			var chars = new char[decoder.GetCharCount(args.Buffer, args.Offset, args.BytesTransferred)];
+			string data = new string(chars, 0, decoder.GetChars(args.Buffer, args.Offset, args.BytesTransferred, chars, 0));
+
+			// fire event
+			if (OnMessageReceived != null)
+				OnMessageReceived(this, clientId, data);
 
 			// async. receive the next data
 			SocketAsyncEventArgs recieveEventArgs = new SocketAsyncEventArgs();
@@ -420,13 +439,6 @@ namespace Dralevio.JsonRPC
 			if (!clientSocket.ReceiveAsync(recieveEventArgs))
 				// the complete event fired syncronously
 				ProcessReceive(recieveEventArgs);
-
-			// we read all data
-			string data = Encoding.UTF8.GetString(args.Buffer, args.Offset, args.BytesTransferred);
-
-			// fire event
-			if (OnMessageReceived != null)
-				OnMessageReceived(this, clientId, data);
 		}
 
 		/// <summary>

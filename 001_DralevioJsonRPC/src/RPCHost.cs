@@ -6,6 +6,7 @@ using System.Text;
 using System.Runtime.Serialization.Json;
 using System.Threading.Tasks;
 using System.Diagnostics;
+using Newtonsoft.Json;
 
 namespace Dralevio.JsonRPC
 {
@@ -343,12 +344,8 @@ namespace Dralevio.JsonRPC
 
 					pendingResponses.Remove(response.Id);
 				}
-				// reset to the beginning so we can deserialize the full message again
-				stream.Position = 0;
-
 				// deserialize full message
-				serializer = new DataContractJsonSerializer(pendingResponse.GetType(), KnownTypes);
-				var deserializedResponse = (Response)serializer.ReadObject(stream);
+				var deserializedResponse = (Response)JsonConvert.DeserializeObject(message, pendingResponse.GetType());
 
 				// assign values to the pending response so the caller, who is waiting for the response can receive it
 				pendingResponse.Error = deserializedResponse.Error;

@@ -109,6 +109,7 @@ namespace Dralevio.JsonRPC
 		public void UnregisterInterface<T>(object target)
 		{
 			registeredRPCInterfaces.Remove(typeof(T));
+			lock (interfaceNameToTypeInfo) interfaceNameToTypeInfo.Clear();
 		}
 
 		public T GetProxy<T>()

@@ -57,7 +57,7 @@ namespace Dralevio.JsonRPC
 							catch (ObjectDisposedException) { }
 						};
 
-						if (!autoEvent.WaitOne(BlockingCallTimeOutMilliseconds))
+						if (!underlyingResponse.IsCompleted && !autoEvent.WaitOne(BlockingCallTimeOutMilliseconds))
 						{
 							throw new TimeoutException(string.Format("Operation timed out, blocking calls should never take more than {0} milliseconds.", BlockingCallTimeOutMilliseconds));
 						}

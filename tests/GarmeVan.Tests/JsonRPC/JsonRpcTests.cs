@@ -1,0 +1,150 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Dralevio.JsonRPC;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace GarmeVan.Tests.JsonRPC
+{
+    [RPCInterface("test.calc")]
+    public interface ICalc
+    {
+        int Add(int a, int b);
+        string Fail(string message);
+        [RPCMethod("twice")] int Double(int value);
+        [RPCIgnore] int Secret();
+        DateTime Stamp();
+        string Echo(string text);
+        void Note(string text);
+    }
+
+    public class Calc : ICalc
+    {
+        public string Noted;
+        public int Add(int a, int b) => a + b;
+        public string Fail(string message) => throw new InvalidOperationException(message);
+        public int Double(int value) => value * 2;
+        public int Secret() => 42;
+        public DateTime Stamp() => new DateTime(2020, 5, 17, 8, 30, 0);
+        public string Echo(string text) => text;
+        public void Note(string text) => Noted = text;
+    }
+
+    public class JsonRpcTests
+    {
+        private static JObject Call(LocalRPCHost host, string method, string args)
+        {
+            var json = "{\"method\":\"" + method + "\",\"params\":[" + args + "],\"id\":7}";
+            return JObject.Parse(host.ToJsonString(host.Invoke(json)));
+        }
+
+        [Fact]
+        public void LocalDispatchAnswersResultsAndErrors()
+        {
+            var host = new LocalRPCHost();
+            host.RegisterInterface<ICalc>(new Calc());
+
+            var ok = Call(host, "test.calc.Add", "2,3");
+            Assert.Equal(5, (int)ok["result"]);
+            Assert.Equal("7", (string)ok["id"]);
+            Assert.Equal(JTokenType.Null, ok["error"].Type);
+
+            var thrown = Call(host, "test.calc.Fail", "\"boom\"")["error"];
+            Assert.Equal((int)JsonRPCErrorId.OperationFailed, (int)thrown["id"]);
+            Assert.Contains("boom", (string)thrown["message"]);
+
+            Assert.Equal(3, (int)Call(host, "test.calc.Nope", "")["error"]["id"]);
+            Assert.Equal(3, (int)Call(host, "test.other.Add", "2,3")["error"]["id"]);
+        }
+
+        [Fact]
+        public void RPCMethodRenamesAndRPCIgnoreHides()
+        {
+            var host = new LocalRPCHost();
+            host.RegisterInterface<ICalc>(new Calc());
+
+            Assert.Equal(8, (int)Call(host, "test.calc.twice", "4")["result"]);
+            Assert.Equal(3, (int)Call(host, "test.calc.Double", "4")["error"]["id"]);
+            Assert.Equal(3, (int)Call(host, "test.calc.Secret", "")["error"]["id"]);
+        }
+
+        [Fact]
+        public void UnregisterInterfaceStopsDispatch()
+        {
+            var host = new LocalRPCHost();
+            var calc = new Calc();
+            host.RegisterInterface<ICalc>(calc);
+            Assert.Equal(5, (int)Call(host, "test.calc.Add", "2,3")["result"]);
+
+            host.UnregisterInterface<ICalc>(calc);
+            Assert.Equal(3, (int)Call(host, "test.calc.Add", "2,3")["error"]["id"]);
+        }
+
+        [Fact]
+        public void TypedCallsByMethodName()
+        {
+            var host = new LocalRPCHost();
+            var calc = new Calc();
+            host.RegisterInterface<ICalc>(calc);
+
+            host.Invoke<ICalc>("Note", "hi");
+            Assert.Equal("hi", calc.Noted);
+            Assert.Equal(5, host.Invoke<int, ICalc>("Add", 2, 3).RawResult);
+        }
+
+        [Fact]
+        public void LocalProxyCallsTheRegisteredInterface()
+        {
+            var host = new LocalRPCHost();
+            var calc = new Calc();
+            host.RegisterInterface<ICalc>(calc);
+            var proxy = host.GetProxy<ICalc>();
+
+            Assert.Equal(5, proxy.Add(2, 3));
+            Assert.Equal(8, proxy.Double(4));
+            Assert.Contains("boom", Assert.Throws<InvalidOperationException>(() => proxy.Fail("boom")).Message);
+            proxy.Note("x");
+            Assert.Equal("x", calc.Noted);
+        }
+
+        [Fact]
+        public void RemoteCallsAndBroadcastOverTcp()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var server = new MessageServer(port) { ReceiveBufferLength = 5 };
+            int connecting = 0;
+            server.OnClientConnecting += (object s, Socket c, ref bool accept) => connecting++;
+            var serverHost = new RPCHost(server, false);
+            serverHost.RegisterInterface<ICalc>(new Calc());
+
+            var client = new MessageClient("127.0.0.1", port, true);
+            var clientHost = new RPCHost(client, false);
+            var notes = new Calc();
+            clientHost.RegisterInterface<ICalc>(notes);
+            var proxy = clientHost.GetProxy<ICalc>();
+
+            Assert.Equal(5, proxy.Add(2, 3));
+            client.ReceiveBufferLength = 5;
+            // small odd chunks split the multi-byte characters on both sides
+            Assert.Equal("żółć € ok", proxy.Echo("żółć € ok"));
+            Assert.Equal(new DateTime(2020, 5, 17, 8, 30, 0), proxy.Stamp());
+            Assert.Throws<InvalidOperationException>(() => proxy.Fail("boom"));
+
+            serverHost.Invoke<ICalc>("Note", "to all");
+            Assert.True(SpinWait.SpinUntil(() => notes.Noted != null, 5000));
+            Assert.Equal("to all", notes.Noted);
+
+            // the accept aborted by Dispose is no client (under Mono it threw on a pool thread, killing the process)
+            client.Dispose();
+            server.Dispose();
+            Thread.Sleep(300);
+            Assert.Equal(1, connecting);
+        }
+    }
+}
