@@ -174,7 +174,7 @@ namespace Dralevio.Data {
         }
 
         private static string CreatePagingCommandText(string as_Query, string as_OrderBy, int ai_Index, int ai_PageSize) {
-            if(string.IsNullOrEmpty(as_Query) && string.IsNullOrEmpty(as_OrderBy)) {
+            if(string.IsNullOrEmpty(as_Query) || string.IsNullOrEmpty(as_OrderBy)) {
                 throw new ArgumentNullException();
             }
 

@@ -35,7 +35,7 @@ namespace Dralevio.Data {
         /// </remarks>
         /// <param name="dateTime">Date/Time à tester</param>
         /// <returns>La date/time si elle est valide, ou la date min ou max si elle ne l'est pas.</returns>
-        public static DateTime CheckDateTime(DateTime dateTime) {
+        public static DateTime CheckDateTime(this DateTime dateTime) {
             int kind = (int)dateTime.Kind;
             if (dateTime > MaxSqlTimes[kind]) {
                 return MaxSqlTimes[kind];

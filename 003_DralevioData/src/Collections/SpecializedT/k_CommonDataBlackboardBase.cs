@@ -267,6 +267,13 @@ namespace Dralevio.Data.Collections.SpecializedT
 		protected override DbCommand CreateDeleteNullsCommand(long? al_MaxVersion)
 		{
 			var ak_Command = ProviderFactory.CreateCommand("DELETE FROM " + TableName +	" WHERE ValueType = 255");
+			bool lb_IsKeyEndWatcher, lb_IsGetAll;
+			string ls_KeyPattern = ConvertSearchPattern(ms_KeyPrefix, out lb_IsKeyEndWatcher, out lb_IsGetAll);
+			if (ls_KeyPattern != null)
+			{
+				ak_Command.CommandText += " AND Key LIKE @Key ESCAPE '/'";
+				ak_Command.AddParameter("@Key", ls_KeyPattern);
+			}
 			if (al_MaxVersion != null)
 			{
 				ak_Command.CommandText += " AND Version < @MaxVersion";

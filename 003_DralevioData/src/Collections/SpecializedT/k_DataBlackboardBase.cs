@@ -49,7 +49,7 @@ namespace Dralevio.Data.Collections.SpecializedT
 			typeof(ushort[]),
 			typeof(uint[]),
 			typeof(ulong[]),
-			typeof(DateTime[]),
+			null, // 30 is mc_CompressedObjectType: DateTime[] is stored as an object
 			typeof(TimeSpan[]),
 		};
 		public readonly DbProviderFactory ProviderFactory;

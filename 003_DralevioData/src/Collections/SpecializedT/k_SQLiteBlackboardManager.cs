@@ -110,7 +110,7 @@ namespace Dralevio.Data.Collections.SpecializedT
 					mk_Connection = null;
 				}
 
-				File.Delete(ls_DatabasePath);
+				File.Move(ls_DatabasePath, ls_DatabasePath + ".bak-" + DateTime.UtcNow.ToString("yyyyMMddHHmmss"));
 
 				mk_Connection = mk_ProviderFactory.OpenConnection(as_ConnectionString);
 				ml_MaxVersion = (k_InterlockedLong) k_SQLiteBlackboard.InitializeTable(mk_Connection, TableName, mk_SerializerFactory);

@@ -10,7 +10,7 @@ namespace Dralevio.Data.Collections.SpecializedT
 	/// <summary>
 	/// Provides data-centric change tracking of a blackboard object.
 	/// </summary>
-	public class k_TrackedSQLiteBlackboard : k_TrackedCommonDataBlackboardBase
+	public class k_TrackedSQLiteBlackboard : k_TrackedCommonDataBlackboardBase, IDisposable
 	{
 		protected DbConnection mk_Connection;
 		protected readonly bool mb_IsConnectionShared;

@@ -1,0 +1,7 @@
+namespace Dralevio.Configuration
+{
+	public interface IConfiguration
+	{
+		T GetElement<T>(string as_Name);
+	}
+}
