@@ -1,0 +1,8 @@
+using GarmeVan.Core.Contracts;
+
+namespace GarmeVan.Core
+{
+    public class View : IView
+    {
+    }
+}
