@@ -58,7 +58,7 @@ namespace GarmeVan.NodeJSApp {
 
             var commandLine = container.Resolve<ICommandLine>();
             var noExtraCommandLineKeys = new string[] { "debugport" };
-            var extraCommanlineArgsEncoded = string.Join(" ", commandLine.GetArguments().Where(pair => !noExtraCommandLineKeys.Contains(pair.Key))
+            var extraCommanlineArgsEncoded = string.Join(" ", commandLine.GetArguments().Where(pair => !noExtraCommandLineKeys.Contains(pair.Key, StringComparer.OrdinalIgnoreCase))
                 .Select(pair => !string.IsNullOrEmpty(pair.Value) ? pair.Key + "=" + pair.Value : pair.Key));
             StartNodeJSObjectModel(commandLine.GetArgument<bool>("debug"), commandLine.GetArgument<int>("debugPort"), extraCommanlineArgsEncoded);
 

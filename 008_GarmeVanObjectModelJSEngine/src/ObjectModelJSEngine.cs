@@ -14,7 +14,7 @@ using GarmeVan.Objects;
 using GarmeVan.Objects.Contracts;
 using GarmeVan.Objects.Contracts.Printing;
 using GarmeVan.Objects.Contracts.SkLegacy;
-using GarmeVan.Objects.Core;
+using ObjectModel = GarmeVan.Core.ObjectModel;
 using GarmeVan.Objects.Printing;
 using GarmeVan.Objects.Windows.SkLegacy;
 using GarmeVan.WebView.Contracts;

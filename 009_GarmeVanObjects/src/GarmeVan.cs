@@ -3,12 +3,13 @@ using GarmeVan.Core.Contracts.SkLegacy;
 using GarmeVan.Objects.Contracts;
 using System;
 using System.Collections.Generic;
+using IVersion = GarmeVan.Core.Contracts.SkLegacy.IVersion;
 
 namespace GarmeVan.Objects
 {
-    public class GarmeVan : IGarmeVan
+    public class GarmeVanSession : IGarmeVan
     {
-        public GarmeVan(IEventHub eventHub, IObjectModel objectModel, ISkLegacy skLegacy, IProgramFlow programFlow, IVersion version, ICustomCommands customCommands)
+        public GarmeVanSession(IEventHub eventHub, IObjectModel objectModel, ISkLegacy skLegacy, IProgramFlow programFlow, IVersion version, ICustomCommands customCommands)
         {
             this.eventHub = eventHub;
             this.objectModel = objectModel;

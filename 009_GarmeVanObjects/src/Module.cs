@@ -40,7 +40,7 @@ namespace GarmeVan.Objects
             this.container.RegisterType<IUniqueID, UniqueID>(new ContainerControlledLifetimeManager());
             this.container.RegisterType<IObjectModel, Core.ObjectModel>();
             this.container.RegisterType<IGlobalResourceManager, GlobalResourceManager>(new ContainerControlledLifetimeManager());
-            this.container.RegisterType<GarmeVan.Objects.Contracts.ISkLegacy, Windows.SkLegacy.GarmeVan>(new ContainerControlledLifetimeManager());
+            this.container.RegisterType<GarmeVan.Objects.Contracts.ISkLegacy, Windows.SkLegacy.SkLegacyGarmeVan>(new ContainerControlledLifetimeManager());
             this.container.RegisterType<ISkLegacyBrowserWindow, Windows.SkLegacy.BrowserWindow>(new ContainerControlledLifetimeManager());
             this.container.RegisterType<global::System.IO.Abstractions.IFileSystem, global::System.IO.Abstractions.FileSystem>();
             this.container.RegisterType<IFileDownload, FileDownload>();

@@ -67,7 +67,7 @@ namespace GarmeVan.Objects
         public IScreen[] GetScreens()
         {
             var screens = new List<Screen>();
-            foreach (var screen in System.Windows.Forms.Screen.AllScreens)
+            foreach (var screen in global::System.Windows.Forms.Screen.AllScreens)
             {
                 var rectangle = screen.Bounds;
                 screens.Add(new Screen(rectangle.Top, rectangle.Left, rectangle.Width, rectangle.Height,screen.Primary));

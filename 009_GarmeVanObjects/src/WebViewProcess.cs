@@ -21,7 +21,7 @@ namespace GarmeVan.Objects
             process.Start(startupHtmlPage, showInTaskBar, width, height, top, left);
             this.webViewProcesses.Add(process);
 
-            return this.webViewProcesses.Count;
+            return this.webViewProcesses.Count - 1;
         }
 
         public void terminate(int id)

@@ -32,7 +32,7 @@ namespace GarmeVan.WebView
         private readonly WebViewDispatcherEnvironment webViewDispatcherEnvironment;
 
         private readonly WebViewMessageHandler webViewMessageHandler;
-        private readonly ILog logger;
+        private readonly Core.Contracts.ILog logger;
 
         private readonly ICefAppCommands appCommands;
 
@@ -48,12 +48,12 @@ namespace GarmeVan.WebView
         {
             stringTable = container.Resolve<IStringTable>();
             this.container = container;
-            logger = container.Resolve<ILog>();
+            logger = container.Resolve<Core.Contracts.ILog>();
             this.appCommands = appCommands;
             cefProcess = container.Resolve<IProcessStarter>("cefProcess");
             garmeVanLegacy = container.Resolve<IGarmeVanLegacy>();
 
-            creationParameters = parameters is EmptyWebViewCreationParams ? null : parameters;
+            creationParameters = parameters;
             webViewDispatcherEnvironment = new WebViewDispatcherEnvironment(cefProcess);
             webViewMessageHandler = new WebViewMessageHandler(container, this, cefProcess, webViewDispatcherEnvironment);
             ID = parameters.ViewId;
@@ -460,7 +460,7 @@ namespace GarmeVan.WebView
         {
             if(!IsBrowsable)
                 return;
-            webViewDispatcherEnvironment.Dispatcher.BeginInvoke(new Action(() =>
+            webViewDispatcherEnvironment.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
             {
                 lock(syncRoot)
                 {

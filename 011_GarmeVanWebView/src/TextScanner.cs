@@ -49,14 +49,19 @@ namespace GarmeVan.WebView
 			return IsMatch(searchTerms, 0, matchCase ? text : text.ToLowerInvariant());
 		}
 
-		private bool IsMatch(List<SeachTerm> searchTerms, int startIndex, string text)
+		private bool IsMatch(List<SeachTerm> searchTerms, int startIndex, string text, int firstTerm = 0, bool wasPreviousWildcard = false)
 		{
-			var wasPreviousWildcard = false;
-			foreach (var searchTerm in searchTerms) {
+			for (var i = firstTerm; i < searchTerms.Count; i++) {
+				var searchTerm = searchTerms[i];
 				var nextStartIndex = startIndex;
 				var result = IsMatch(searchTerm, ref nextStartIndex, text, wasPreviousWildcard);
 				if (!result)
 					return false;
+
+				// after a wildcard the term may also stand at a later occurrence
+				if (wasPreviousWildcard && !searchTerm.IsWildcard && !searchTerm.IsSingleWildcard &&
+					IsMatch(searchTerms, nextStartIndex - searchTerm.Term.Length + 1, text, i, true))
+					return true;
 
 				startIndex = nextStartIndex;
 				wasPreviousWildcard = searchTerm.IsWildcard;

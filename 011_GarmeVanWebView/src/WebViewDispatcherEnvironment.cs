@@ -13,6 +13,7 @@ namespace GarmeVan.WebView
 		private IProcessStarter cefProcess;
 		private Thread thread;
 		private Dispatcher dispatcher;
+		private DispatcherFrame frame;
 
 		public readonly ManualResetEvent StartupEvent = new ManualResetEvent(false);
 
@@ -37,20 +38,21 @@ namespace GarmeVan.WebView
 
 		void ChildProcess_Exited(object sender, EventArgs e)
 		{
-			dispatcher.BeginInvokeShutdown(DispatcherPriority.Normal);
+			dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => frame.Continue = false));
 		}
 
 		private void thread_DoWork()
 		{
 			dispatcher = Dispatcher.CurrentDispatcher;
+			frame = new DispatcherFrame();
 			StartupEvent.Set();
 
-			Dispatcher.Run();
+			Dispatcher.PushFrame(frame);
 		}
 
 		public void Dispose()
 		{
-			dispatcher.BeginInvokeShutdown(DispatcherPriority.Normal);
+			dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => frame.Continue = false));
 		}
 	}
 }

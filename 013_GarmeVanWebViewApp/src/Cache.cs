@@ -143,27 +143,27 @@ namespace GarmeVan.WebViewApp
 			CacheType cacheType = CacheType.None;
 			if (clearAuthentication)
 			{
-				cacheType |= CacheType.AuthenticationCache;
+				cacheType |= CacheType.Authentication;
 			}
 			if (clearCookies)
 			{
-				cacheType |= CacheType.CookieCache;
+				cacheType |= CacheType.Cookies;
 			}
 			if (clearCacheIndexedDB)
 			{
-				cacheType |= CacheType.IndexDBCache;
+				cacheType |= CacheType.IndexedDB;
 			}
 			if (clearCacheLocalStorage)
 			{
-				cacheType |= CacheType.LocalStorageCache;
+				cacheType |= CacheType.LocalStorage;
 			}
 			if (clearCacheWebSql)
 			{
-				cacheType |= CacheType.WebSQLDBCache;
+				cacheType |= CacheType.WebDB;
 			}
 			if (clearCacheTempFiles)
 			{
-				cacheType |= CacheType.TempFilesCache;
+				cacheType |= CacheType.TempFiles;
 			}
 			return cacheType;
 		}

@@ -18,7 +18,6 @@ using GarmeVan.Core.Contracts.SkLegacy;
 using GarmeVan.Objects.Contracts;
 using GarmeVan.ObjectModelJSEngine;
 using GarmeVan.ObjectModelJSEngine.Contracts;
-using GarmeVan.ObjectModelWebView.Contracts;
 using GarmeVan.WebView;
 using GarmeVan.WebView.Contracts;
 using GarmeVan.WebViewApp.AppMethods;

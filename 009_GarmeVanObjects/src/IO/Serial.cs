@@ -55,11 +55,12 @@ namespace GarmeVan.Objects.IO
         public void closePort(string portName)
         {
             ports[portName].ClosePort();
+            ports.Remove(portName);
         }
 
         public void onDataReceived(string portName, int callbackId)
         {
-            callbacks.Add(portName, callbackId);
+            callbacks[portName] = callbackId;
         }
     }
 }

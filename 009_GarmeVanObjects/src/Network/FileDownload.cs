@@ -3,6 +3,7 @@ using System.Linq;
 using GarmeVan.Objects.Contracts;
 using GarmeVan.Core.Contracts;
 using GarmeVan.Objects.Contracts.Network;
+using ILog = GarmeVan.Core.Contracts.ILog;
 using Newtonsoft.Json.Linq;
 
 namespace GarmeVan.Objects.Network

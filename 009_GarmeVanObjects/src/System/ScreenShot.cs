@@ -1,4 +1,3 @@
-using JsonRpc.Contracts;
 using Newtonsoft.Json.Linq;
 using GarmeVan.Core.Contracts;
 using GarmeVan.Objects.Contracts;

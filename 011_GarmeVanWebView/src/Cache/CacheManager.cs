@@ -24,7 +24,7 @@ namespace GarmeVan.WebView.Cache
             this.cookies.DeleteAllEntries();
          }
 
-         if ((types & CacheType.AuthenticationData) != 0) {
+         if ((types & CacheType.Authentication) != 0) {
             this.authenticationManager.DeleteAllEntries();
          }
 

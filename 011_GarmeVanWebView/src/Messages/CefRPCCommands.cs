@@ -138,6 +138,8 @@ namespace GarmeVan.WebView.Messages
             cefProcess.WriteLineToStandardInput(MessagePrefix + WebViewMessageHandler.GetJsonRpcCommand(cefProcess, name, args).Request);
         }
 
+        public T ExecuteMethod<T>(string method) => ExecuteMethod(method, default(T));
+
         public T ExecuteMethod<T>(string method, T defaultValue, params JToken[] args)
         {
             var command = WebViewMessageHandler.GetJsonRpcCommand(cefProcess, method, args);

@@ -234,7 +234,7 @@ public class Web : IWeb, IDisposable {
 
 		if (createdWebView == null) return -1;
 
-		this.container.Resolve<IView>();
+		this.container.Resolve<Objects.Contracts.IView>();
 
 		// Add to Resource Manager
 		var newID = createdWebView.ID;

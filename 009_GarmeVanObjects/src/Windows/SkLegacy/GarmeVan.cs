@@ -3,14 +3,14 @@ using GarmeVan.Objects.Contracts.SkLegacy;
 
 namespace GarmeVan.Objects.Windows.SkLegacy
 {
-    public class GarmeVan : Contracts.ISkLegacy, IDisposable
+    public class SkLegacyGarmeVan : Contracts.ISkLegacy, IDisposable
     {
         private Core.Contracts.SkLegacy.IProgramFlow programFlow;
         private Core.Contracts.IGarmeVanLegacy skLegacy;
 
         private bool isLoggingOut = false;
 
-        public GarmeVan(Core.Contracts.SkLegacy.IProgramFlow programFlow, Core.Contracts.IGarmeVanLegacy skLegacy)
+        public SkLegacyGarmeVan(Core.Contracts.SkLegacy.IProgramFlow programFlow, Core.Contracts.IGarmeVanLegacy skLegacy)
         {
             this.programFlow = programFlow;
             this.skLegacy = skLegacy;

@@ -29,7 +29,7 @@ namespace GarmeVan.WebView.Messages.View {
 			bool isFileUri = url.StartsWith("file://");
 			string frameUrl = (string)args[2];
 
-			webView.HandleNavigation(frameUrl, isMainFrame, url);
+			webView.HandleNavigation(frameUrl, isMainFrame, url, false);
 
 			bool cancelRequest = !webView.IsUrlAllowedByWhiteListFilters(url);
 			if(!cancelRequest && webView.ContentFilterLevel != ContentFilterLevel.Off) {

@@ -38,7 +38,7 @@ namespace GarmeVan.WebView.Messages.View {
 					currentCloseFullscreenButton.FormClosed += new FormClosedEventHandler(currentCloseFullscreenButton_FormClosed);
 					currentCloseFullscreenButton.Show(webView);
 					Application.Run();
-				})).Start();
+				})) { IsBackground = true }.Start();
 			} else {
 				if(currentCloseFullscreenButton == null)
 					return;

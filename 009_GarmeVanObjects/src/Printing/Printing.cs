@@ -1,0 +1,8 @@
+using GarmeVan.Objects.Contracts.Printing;
+
+namespace GarmeVan.Objects.Printing
+{
+    public class Printing : IPrinting
+    {
+    }
+}
