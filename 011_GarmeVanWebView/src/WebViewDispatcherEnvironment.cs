@@ -31,6 +31,7 @@ namespace GarmeVan.WebView
 			this.cefProcess = cefProcess;
 			thread = new Thread(thread_DoWork);
 			thread.SetApartmentState(ApartmentState.STA);
+			thread.IsBackground = true;
 			thread.Start();
 
 			cefProcess.ChildProcess.Exited += ChildProcess_Exited;

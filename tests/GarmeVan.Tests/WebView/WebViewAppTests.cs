@@ -37,6 +37,23 @@ namespace GarmeVan.Tests.WebView
         }
 
         [Fact]
+        public void KeepsTheCacheOnAScreensaverQuitUnlessConfiguredOtherwise()
+        {
+            using (var app = new WebViewAppProcess(Page(""), (config, dir) =>
+            {
+                config["screensaver"]["onScreensaverActivate"]["logout"] = false;
+                config["logout"]["clearCache"] = new JObject { ["webSql"] = false, ["indexedDB"] = false, ["localStorage"] = true, ["applicationCache"] = false, ["tempFiles"] = false, ["certificates"] = false };
+                config["logout"]["clearCookies"] = false;
+            }))
+            {
+                Directory.CreateDirectory(Path.Combine(app.CachePath, "Local Storage"));
+                Assert.Equal(0, app.Quit("screensaver"));
+                Assert.True(Directory.Exists(Path.Combine(app.CachePath, "Local Storage")));
+                Assert.Equal("2", File.ReadAllText(Path.Combine(app.CachePath, "success.txt")));
+            }
+        }
+
+        [Fact]
         public void NavigatesAndExecutesScriptsInAllViewsOrInOne()
         {
             var pages = Page("_garmeVan.call('system.ui.views.web.create', ['second', -1]).then(function (id) {" +
@@ -242,6 +259,12 @@ namespace GarmeVan.Tests.WebView
                 {
                     app.Send("8A491A49C:navigate https://127.0.0.1:" + port + "/");
                     WebViewAppProcess.Type("Certificate error", "\t "); // to "Continue anyway", press it
+                    app.WaitFor("page: 2");
+                    Assert.Equal(0, app.Quit());
+                }
+                using (var app = new WebViewAppProcess(Page(""), (config, _) => config["system"]["ignoreCertificateErrors"] = true))
+                {
+                    app.Send("8A491A49C:navigate https://127.0.0.1:" + port + "/");
                     app.WaitFor("page: 2");
                     Assert.Equal(0, app.Quit());
                 }
