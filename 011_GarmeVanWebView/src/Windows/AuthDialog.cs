@@ -32,12 +32,6 @@ namespace GarmeVan.WebView.Windows
 
             AcceptButton = okButton;
             CancelButton = cancelButton;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
-            FormBorderStyle = FormBorderStyle.FixedToolWindow;
-            StartPosition = FormStartPosition.CenterScreen;
-            ShowIcon = false;
-            TopMost = true;
             Text = "AuthDialog.Title";
 
             ControlTranslator.Translate(stringTable, this);

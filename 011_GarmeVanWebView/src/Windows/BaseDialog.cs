@@ -17,6 +17,16 @@ namespace GarmeVan.WebView.Windows
 
         public bool CanDisplayDialogs => suppressCheckBox == null || !suppressCheckBox.Checked;
 
+        public BaseDialog()
+        {
+            AutoSize = true;
+            AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            FormBorderStyle = FormBorderStyle.FixedToolWindow;
+            StartPosition = FormStartPosition.CenterScreen;
+            ShowIcon = false;
+            TopMost = true;
+        }
+
         public void ShowAsChild(IntPtr parent, bool parentCenter = false)
         {
             if (parentCenter)

@@ -27,12 +27,6 @@ namespace GarmeVan.WebView.Windows
 
             AcceptButton = cancelButton;
             CancelButton = cancelButton;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
-            FormBorderStyle = FormBorderStyle.FixedToolWindow;
-            StartPosition = FormStartPosition.CenterScreen;
-            ShowIcon = false;
-            TopMost = true;
             Text = "CertificateDialog.Title";
 
             ControlTranslator.Translate(stringTable, this);

@@ -34,12 +34,6 @@ namespace GarmeVan.WebView.Windows
 
             AcceptButton = okButton;
             CancelButton = cancelButton;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
-            FormBorderStyle = FormBorderStyle.FixedToolWindow;
-            StartPosition = FormStartPosition.CenterScreen;
-            ShowIcon = false;
-            TopMost = true;
             Text = titleId;
 
             // The message and the origin are page text, not string ids: they are set after translation.

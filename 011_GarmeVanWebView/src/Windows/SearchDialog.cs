@@ -25,12 +25,6 @@ namespace GarmeVan.WebView.Windows
 
             AcceptButton = nextButton;
             CancelButton = closeButton;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
-            FormBorderStyle = FormBorderStyle.FixedToolWindow;
-            StartPosition = FormStartPosition.CenterScreen;
-            ShowIcon = false;
-            TopMost = true;
             Text = "SearchDialog.Title";
 
             ControlTranslator.Translate(stringTable, this);
