@@ -17,6 +17,6 @@ public static class FormUtils
         {
             return;
         }
-        typeof(Form).GetField("defaultIcon", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, icon);
+        (typeof(Form).GetField("defaultIcon", BindingFlags.NonPublic | BindingFlags.Static) ?? typeof(Form).GetField("default_icon", BindingFlags.NonPublic | BindingFlags.Static))!.SetValue(null, icon); // Mono: default_icon
     }
 }

@@ -37,7 +37,7 @@ internal class MainApp
             {
                 AllocConsole();
             }
-            Console.OutputEncoding = System.Text.Encoding.UTF8;
+            Console.OutputEncoding = new System.Text.UTF8Encoding(false); // without BOM (Mono writes one)
         }
 
         var subApps = new List<ISubAppModule>();
