@@ -5,6 +5,12 @@
  * C4A8EF1F0:<viewId>:). Plain: no DOM, no layout, no window. It fetches pages (file:, http:,
  * https:), reports the navigation events, and runs a page's inline <script> blocks in a vm sandbox
  * whose few globals map to protocol requests. Diagnostics go to stderr; stdout is the protocol.
+ * Page globals: console, timers, document (title, URL, fullscreen, createElement(tag) whose focus()/blur()
+ * report editable focus), alert/confirm/prompt (dismissed when the page is left), print, open, find()
+ * (Ctrl+F: the find dialog), fetch(url[, {file}]) (a sub-resource request; `file` a local path to upload),
+ * copyImage(src) (the user's "Copy image" on an <img src>), navigator.geolocation,
+ * navigator.webkitPersistentStorage, _garmeVan (object model pages). The host's displayError shows an
+ * error page with texts from the host (getString).
  */
 'use strict';
 const fs = require('fs'), os = require('os'), path = require('path'), vm = require('vm');
@@ -44,7 +50,7 @@ function request(view, method, params, wait) {
     out((view ? VIEW + view.id + ':' : APP) + JSON.stringify({ id, method, params }));
     return new Promise(resolve => {
         const timer = wait && setTimeout(() => { delete pending[id]; log('no reply to', method); resolve(); }, wait);
-        pending[id] = reply => { delete pending[id]; clearTimeout(timer); resolve(reply.result); };
+        pending[id] = Object.assign(reply => { delete pending[id]; clearTimeout(timer); resolve(reply.result); }, { view, method });
     });
 }
 // Events give up on a lost reply after 5 s; the cancel questions wait for their answer.
@@ -132,6 +138,7 @@ function viewCommand(view, method, p, reply) {
         case 'print': if (props.allowPrinting) event(view, 'printRequest', p[0], false); return;
         case 'printToPdf': return printToPdf(view, p);
         case 'startFullscreen': case 'exitFullscreen': setFullscreen(view, method === 'startFullscreen'); return;
+        case 'displayError': showError(view, p[0], p[1]); return;
     }
     if (!(method in props)) return log('ignored', method, p);
     if (p.length) props[method] = p[0];
@@ -166,7 +173,10 @@ async function navigate(view, url, historyIndex) {
             return done();
         }
         if (await step('addressChange', enc(page.url), true, '')) return done();
-        if (view.ctx) await step('contextReleased');
+        if (view.ctx) {
+            dismissDialogs(view);
+            await step('contextReleased');
+        }
         view.ctx = view.om = null;
         if (historyIndex === undefined) view.history.splice(++view.index, Infinity, page.url);
         else view.index = historyIndex;
@@ -187,7 +197,7 @@ async function navigate(view, url, historyIndex) {
     }
 }
 
-function get(url, headers, insecure) {
+function get(url, headers, insecure, body) {
     return new Promise((resolve, reject) => {
         const u = new URL(url);
         const page = (status, statusText, headers, body) => resolve({ url, status, statusText, headers, body });
@@ -195,11 +205,11 @@ function get(url, headers, insecure) {
         if (u.protocol === 'file:') {
             return fs.readFile(fileURLToPath(u), (e, body) => e ? reject(e) : page(200, 'OK', {}, body));
         }
-        (u.protocol === 'https:' ? https : http).get(u, { headers, rejectUnauthorized: !insecure }, res => {
+        (u.protocol === 'https:' ? https : http).request(u, { method: body ? 'POST' : 'GET', headers, rejectUnauthorized: !insecure }, res => {
             const chunks = [];
             res.on('data', c => chunks.push(c));
             res.on('end', () => page(res.statusCode, res.statusMessage, res.headers, Buffer.concat(chunks)));
-        }).on('error', reject);
+        }).on('error', reject).end(body);
     });
 }
 
@@ -281,7 +291,12 @@ function sandbox(view, withObjectModel) {
         get URL() { return view.url; },
         get fullscreenElement() { return view.fullscreen ? document.documentElement : null; },
         documentElement: { requestFullscreen: () => setFullscreen(view, true) },
-        exitFullscreen: () => setFullscreen(view, false)
+        exitFullscreen: () => setFullscreen(view, false),
+        createElement: tag => ({
+            tagName: String(tag).toUpperCase(), contentEditable: 'inherit',
+            focus() { return request(null, 'editableNodeFocusChanged', [/^(INPUT|TEXTAREA)$/.test(this.tagName) || this.contentEditable === 'true'], 5000); },
+            blur() { return request(null, 'editableNodeFocusChanged', [false], 5000); }
+        })
     };
     const ctx = vm.createContext({
         console: { log: (...a) => log('page:', ...a), error: (...a) => log('page:', ...a) },
@@ -291,6 +306,9 @@ function sandbox(view, withObjectModel) {
         prompt: (msg, text) => dialog(2, msg, text).then(r => r && r.success ? r.userInput : null),
         print: () => ask('printRequest', view.pageTitle, false).then(() => undefined),
         open: (url, name, features) => popup(view, new URL(url, view.url).href, features),
+        find: () => ask('searchDialogRequest').then(() => undefined),
+        fetch: (url, init) => subresource(view, new URL(url, view.url).href, origin(), (init || {}).file),
+        copyImage: src => copyImage(new URL(src, view.url).href),
         navigator: {
             geolocation: {
                 getCurrentPosition(success, failure) {
@@ -331,6 +349,41 @@ async function popup(opener, url, features) {
     await request(opener, 'popupViewCreated', [view.id, view.handle, url, f]);
     navigate(view, url);
     return view.id;
+}
+
+// A fetch: the host's surf checks (scheme and URL), for a body with a local file its upload question,
+// then the request (a POST with the file); rejects as Chromium's blocked requests do.
+async function subresource(view, url, origin, file) {
+    if (await request(view, 'checkMustCancelRequest', [enc(url), true, view.url, origin, 3], 5000)) throw new TypeError('Failed to fetch');
+    const body = file === undefined ? undefined : fs.readFileSync(file);
+    if (body && !await request(view, 'fileUploadRequest', [enc(url), true, view.url, { path: file, size: body.length }], 5000)) {
+        throw new TypeError('Failed to fetch');
+    }
+    const res = await get(url, {}, false, body);
+    return { ok: res.status < 300, status: res.status, url: res.url, text: () => Promise.resolve(res.body.toString()) };
+}
+
+// "Copy image": the image goes to a temp file the host puts on the clipboard (and deletes).
+async function copyImage(src) {
+    const file = path.join(os.tmpdir(), `GarmeVan.CefApp-${process.pid}-${nextRequest}${path.extname(new URL(src).pathname)}`);
+    fs.writeFileSync(file, (await get(src, {})).body);
+    log('copying image', file);
+    await request(null, 'copyImageToClipboard', [file], 5000);
+}
+
+// Leaving a page dismisses its open JavaScript and quota dialogs.
+function dismissDialogs(view) {
+    for (const id in pending) {
+        if (pending[id].view === view && /^(displayDialog|requestQuota)$/.test(pending[id].method)) event(view, 'cancelRequest', id);
+    }
+}
+
+// Chromium's error page: its title from the process-wide strings, its text per error code from the view's.
+async function showError(view, failedUrl, code) {
+    const title = await request(null, 'getString', ['ErrorPage.Title'], 5000);
+    const text = await request(view, 'getString', [code, 'ErrorPage.Description'], 5000);
+    await setTitle(view, title || failedUrl);
+    log('error page:', title, '-', String(text).replace('{0}', failedUrl).replace('{1}', code));
 }
 
 // fullscreenChanged is never answered by the host, so it goes without an id.

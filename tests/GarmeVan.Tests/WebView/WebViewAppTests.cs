@@ -110,12 +110,16 @@ namespace GarmeVan.Tests.WebView
         [Fact]
         public void ShowsTheJavaScriptQuotaAndSearchDialogsInTheStringTablesWords()
         {
-            using (var app = new WebViewAppProcess(Page(@"
+            var pages = Page(@"
                 alert('hello').then(function () { console.log('alert done'); return confirm('sure?'); })
                   .then(function (r) { console.log('confirm ' + r); return prompt('name?', 'abc'); })
                   .then(function (r) { console.log('prompt ' + r);
-                    navigator.webkitPersistentStorage.requestQuota(1536, function (b) { console.log('quota granted ' + b); });
-                  });")))
+                    navigator.webkitPersistentStorage.requestQuota(1536, function (b) { console.log('quota granted ' + b);
+                      alert('leave?').then(function () { console.log('alert dismissed'); });
+                    });
+                  });");
+            pages["other.html"] = "<html><head><title>Other</title></head><body><script>console.log('other loaded');</script></body></html>";
+            using (var app = new WebViewAppProcess(pages))
             {
                 Assert.Equal("Message from " + new System.Uri(app.Dir).AbsoluteUri + "/main.html", WebViewAppProcess.Type("Message from", "\n"));
                 app.WaitFor("page: alert done");
@@ -125,17 +129,67 @@ namespace GarmeVan.Tests.WebView
                 app.WaitFor("page: prompt abc");
                 WebViewAppProcess.Type("Storage request", "\n");
                 app.WaitFor("page: quota granted 1536");
+                // leaving the page dismisses its open dialog (cancelRequest)
+                WebViewAppProcess.Type("Message from", "");
+                app.Send("8A491A49C:navigate " + new System.Uri(app.Dir).AbsoluteUri + "/other.html");
+                app.WaitFor("page: alert dismissed");
+                app.WaitFor("page: other loaded");
 
                 app.Send("EB03C5127:_garmeVan.call('system.ui.views.web.displaySearchDialog', [0])");
                 WebViewAppProcess.Type("Find in page", "term\n\x1b");
                 app.WaitFor("search [ 'term', false, true ]");
                 app.WaitFor("stopSearch");
 
-                // neither an open search dialog nor the close button of full-screen mode keeps the app from quitting
-                app.Send("EB03C5127:_garmeVan.call('system.ui.views.web.displaySearchDialog', [0]); document.documentElement.requestFullscreen();" +
+                // the page's find() (Ctrl+F) opens it too; neither an open search dialog nor the close button of full-screen mode keeps the app from quitting
+                app.Send("EB03C5127:find(); document.documentElement.requestFullscreen();" +
                          " setTimeout(function () { console.log('fullscreen'); }, 500)");
                 WebViewAppProcess.Type("Find in page", "");
                 app.WaitFor("page: fullscreen");
+                Assert.Equal(0, app.Quit());
+            }
+        }
+
+        [Fact]
+        public void ChecksThePagesRequestsAndAnswersItsUploads()
+        {
+            var pages = Page("_garmeVan.call('system.ui.views.web.setUrlWhitelistFilters', [0, ['file://*/main.html', 'file://*/data.txt']])" +
+                             ".then(function () { return fetch('data.txt'); }).then(function (r) { return r.text(); }).then(function (t) { console.log('fetched ' + t); })" +
+                             ".then(function () { return fetch('other.txt'); }).catch(function (e) { console.log('other.txt ' + e.message); })" +
+                             ".then(function () { return fetch('data.txt', { file: document.URL.slice(7).replace('main.html', 'data.txt') }); })" +
+                             ".then(function (r) { console.log('uploaded ' + r.status); }, function (e) { console.log('upload ' + e.message); });");
+            pages["data.txt"] = "data";
+            pages["other.txt"] = "other";
+            using (var app = new WebViewAppProcess(pages))
+            {
+                app.WaitFor("page: fetched data");
+                app.WaitFor("page: other.txt Failed to fetch");
+                app.WaitFor("page: uploaded 200");
+                Assert.Equal(0, app.Quit());
+            }
+        }
+
+        [Fact]
+        public void CopiesImagesReportsEditableFocusAndGivesTheErrorPageItsTexts()
+        {
+            using (var app = new WebViewAppProcess(Page("var input = document.createElement('input');" +
+                                                        " input.focus().then(function (r) { console.log('focus ' + r); return input.blur(); })" +
+                                                        ".then(function () { return _garmeVan.call('system.ui.views.web.displayError', [0, 'http://unreachable.test/', -105]); });")))
+            {
+                app.WaitFor("page: focus null");
+                app.WaitFor("error page: Page not available - The page http://unreachable.test/ could not be loaded (error -105).");
+
+                File.WriteAllBytes(Path.Combine(app.Dir, "pic.png"), System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg=="));
+                app.Send("EB03C5127:copyImage('pic.png').then(function () { console.log('copied'); })");
+                var line = app.WaitFor("copying image ");
+                var copy = line.Substring(line.IndexOf("copying image ") + "copying image ".Length);
+                app.WaitFor("page: copied");
+                for (var i = 0; i < 100 && File.Exists(copy); i++)
+                {
+                    Thread.Sleep(100);
+                }
+                Assert.False(File.Exists(copy));
+                app.Send("8A491A49C:ping");
+                app.WaitFor("8A491A49C:pong");
                 Assert.Equal(0, app.Quit());
             }
         }
