@@ -1,10 +1,6 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -13,8 +9,6 @@ namespace GarmeVan.Tests.App
     /// <summary>GarmeVan.App.exe hosting its sub-apps, started as the launcher starts it (config=base64 JSON, working dir out/bin).</summary>
     public class AppTests
     {
-        private static readonly string BinDir = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(AppTests).Assembly.Location), "..", "bin"));
-
         private static string TempFile(string name, string text)
         {
             var dir = Path.Combine(Path.GetTempPath(), "GarmeVan.Tests.App");
@@ -31,7 +25,7 @@ namespace GarmeVan.Tests.App
                 "  if (l === 'FD24BB4C0:ping') console.log('FD24BB4C0:pong');\n" +
                 "  if (l === 'FD24BB4C0:quit') process.exit(3);\n" +
                 "});");
-            using (var app = new AppProcess(new JObject { ["type"] = "node", ["startupFile"] = script }))
+            using (var app = AppProcess(new JObject { ["type"] = "node", ["startupFile"] = script }))
             {
                 Assert.Equal("0375F2D23:ready", app.WaitFor("0375F2D23:ready")); // whole line: no BOM from the console set-up
                 app.Send("0375F2D23:ping");
@@ -45,7 +39,7 @@ namespace GarmeVan.Tests.App
         public void HostsAWebSubAppAndReturnsItsExitCode()
         {
             var page = TempFile("main.html", "<html><head><title>Main</title></head><body><script>console.log('loaded ' + document.title);</script></body></html>");
-            using (var app = new AppProcess(new JObject { ["type"] = "web", ["startupFile"] = page }))
+            using (var app = AppProcess(new JObject { ["type"] = "web", ["startupFile"] = page }))
             {
                 app.WaitFor("8A491A49C:ready");
                 app.WaitFor("page: loaded Main");
@@ -59,7 +53,7 @@ namespace GarmeVan.Tests.App
         public void RootAppHostsWebAndNodeAndEndsWhenOneEndsWithAnError()
         {
             // the launcher's config
-            using (var app = new AppProcess(new JObject { ["startupFile"] = "assets/rootApp/main.js", ["isRootApp"] = true, ["type"] = "webAndNode" }))
+            using (var app = AppProcess(new JObject { ["startupFile"] = "assets/rootApp/main.js", ["isRootApp"] = true, ["type"] = "webAndNode" }))
             {
                 app.WaitFor("8A491A49C:ready");
                 app.WaitFor("0375F2D23:ready");
@@ -70,86 +64,10 @@ namespace GarmeVan.Tests.App
             }
         }
 
-        private sealed class AppProcess : IDisposable
+        private static ProgramProcess AppProcess(JObject manifest)
         {
-            private readonly Process process;
-            private readonly List<string> lines = new List<string>();
-
-            public AppProcess(JObject manifest)
-            {
-                var json = new JObject { ["app"] = new JObject { ["manifest"] = manifest }, ["global"] = new JObject() }.ToString();
-                var startInfo = new ProcessStartInfo("mono", "GarmeVan.App.exe config=" + Convert.ToBase64String(Encoding.UTF8.GetBytes(json)))
-                {
-                    WorkingDirectory = BinDir,
-                    UseShellExecute = false,
-                    RedirectStandardInput = true,
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true
-                };
-                startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
-                process = new Process { StartInfo = startInfo };
-                process.OutputDataReceived += (s, e) => Add(e.Data);
-                process.ErrorDataReceived += (s, e) => Add(e.Data);
-                process.Start();
-                process.BeginOutputReadLine();
-                process.BeginErrorReadLine();
-            }
-
-            private void Add(string line)
-            {
-                lock (lines)
-                {
-                    if (line != null)
-                    {
-                        lines.Add(line);
-                    }
-                    Monitor.PulseAll(lines);
-                }
-            }
-
-            /// <summary>Waits (bounded) for an output line containing the text and returns it.</summary>
-            public string WaitFor(string text)
-            {
-                var end = DateTime.UtcNow.AddSeconds(30);
-                lock (lines)
-                {
-                    string line;
-                    while ((line = lines.FirstOrDefault(l => l.Contains(text))) == null)
-                    {
-                        var left = end - DateTime.UtcNow;
-                        if (left <= TimeSpan.Zero)
-                        {
-                            throw new TimeoutException("No line with '" + text + "' in:\n" + string.Join("\n", lines));
-                        }
-                        Monitor.Wait(lines, left);
-                    }
-                    return line;
-                }
-            }
-
-            public void Send(string line)
-            {
-                process.StandardInput.WriteLine(line);
-                process.StandardInput.Flush();
-            }
-
-            public int WaitForExit()
-            {
-                if (!process.WaitForExit(30000))
-                {
-                    lock (lines) throw new TimeoutException("App did not exit:\n" + string.Join("\n", lines));
-                }
-                process.WaitForExit();
-                return process.ExitCode;
-            }
-
-            public void Dispose()
-            {
-                if (!process.HasExited)
-                {
-                    process.Kill();
-                }
-            }
+            var json = new JObject { ["app"] = new JObject { ["manifest"] = manifest }, ["global"] = new JObject() }.ToString();
+            return new ProgramProcess("GarmeVan.App.exe", "config=" + Convert.ToBase64String(Encoding.UTF8.GetBytes(json)));
         }
     }
 }

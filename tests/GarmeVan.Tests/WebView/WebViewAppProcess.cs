@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -15,12 +14,8 @@ namespace GarmeVan.Tests.WebView
     /// out/bin), against the Chromium stand-in, with its own legacy host settings and cache folder.
     /// Collects the app's stdout and stderr (the stand-in logs page console output there).
     /// </summary>
-    internal sealed class WebViewAppProcess : IDisposable
+    internal sealed class WebViewAppProcess : ProgramProcess
     {
-        public static readonly string BinDir = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(WebViewAppProcess).Assembly.Location), "..", "bin"));
-
-        private readonly Process process;
-        private readonly List<string> lines = new List<string>();
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "GarmeVan.Tests.WebView", Guid.NewGuid().ToString("N"));
         public readonly string CachePath;
 
@@ -51,94 +46,21 @@ namespace GarmeVan.Tests.WebView
             };
             var config = Convert.ToBase64String(Encoding.UTF8.GetBytes(new JObject { ["app"] = app, ["global"] = new JObject() }.ToString()));
 
-            var startInfo = new ProcessStartInfo("mono", "GarmeVan.WebViewApp.exe config=" + config)
-            {
-                WorkingDirectory = BinDir,
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
-            startInfo.EnvironmentVariables["GARMEVAN_LEGACYHOST_SETTINGS"] = Path.Combine(Dir, "GarmeVan.LegacyHost.json");
-            foreach (var variable in environment ?? new Dictionary<string, string>())
-            {
-                startInfo.EnvironmentVariables[variable.Key] = variable.Value;
-            }
-            process = new Process { StartInfo = startInfo };
-            process.OutputDataReceived += (s, e) => Add(e.Data);
-            process.ErrorDataReceived += (s, e) => Add(e.Data);
-            process.Start();
-            process.BeginOutputReadLine();
-            process.BeginErrorReadLine();
+            var variables = new Dictionary<string, string> { ["GARMEVAN_LEGACYHOST_SETTINGS"] = Path.Combine(Dir, "GarmeVan.LegacyHost.json") };
+            Start("GarmeVan.WebViewApp.exe", "config=" + config, variables.Concat(environment ?? new Dictionary<string, string>()));
             WaitFor("8A491A49C:ready");
-        }
-
-        private void Add(string line)
-        {
-            if (line == null)
-            {
-                return;
-            }
-            lock (lines)
-            {
-                lines.Add(line);
-                Monitor.PulseAll(lines);
-            }
-        }
-
-        public string Output
-        {
-            get { lock (lines) return string.Join("\n", lines); }
-        }
-
-        /// <summary>Waits (bounded) for an output line containing the text and returns it.</summary>
-        public string WaitFor(string text, int seconds = 20)
-        {
-            var end = DateTime.UtcNow.AddSeconds(seconds);
-            lock (lines)
-            {
-                while (true)
-                {
-                    var line = lines.FirstOrDefault(l => l.Contains(text));
-                    if (line != null)
-                    {
-                        return line;
-                    }
-                    var left = end - DateTime.UtcNow;
-                    if (left <= TimeSpan.Zero || process.HasExited && !Monitor.Wait(lines, 500))
-                    {
-                        throw new TimeoutException("No line with '" + text + "' in:\n" + string.Join("\n", lines));
-                    }
-                    Monitor.Wait(lines, left);
-                }
-            }
-        }
-
-        public void Send(string line)
-        {
-            process.StandardInput.WriteLine(line);
-            process.StandardInput.Flush();
         }
 
         /// <summary>Sends the quit command and returns the exit code.</summary>
         public int Quit(string reason = "normal")
         {
             Send("8A491A49C:quit " + reason);
-            if (!process.WaitForExit(30000))
-            {
-                throw new TimeoutException("WebViewApp did not exit:\n" + Output);
-            }
-            process.WaitForExit();
-            return process.ExitCode;
+            return WaitForExit();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            if (!process.HasExited)
-            {
-                process.Kill();
-            }
+            base.Dispose();
             try { Directory.Delete(Dir, true); } catch (IOException) { }
             try { Directory.Delete(CachePath, true); } catch (IOException) { }
         }
