@@ -15,8 +15,6 @@ namespace GarmeVan.Core
     /// </summary>
     public class ObjectModel : IObjectModel
     {
-        private bool disposed;
-
         public Action<int, object[]> CallbackEventHandler { get; set; }
 
         public void registerInContainer(IUnityContainer container, int id)
@@ -33,7 +31,7 @@ namespace GarmeVan.Core
         public void InvokeCallback(int callbackId, params object[] args)
         {
             var handler = CallbackEventHandler;
-            if (disposed || handler == null)
+            if (handler == null)
                 return;
 
             handler(callbackId, args ?? new object[0]);
@@ -49,7 +47,6 @@ namespace GarmeVan.Core
 
         public void Dispose()
         {
-            disposed = true;
             CallbackEventHandler = null;
         }
     }

@@ -11,21 +11,11 @@ using GarmeVan.WebView.Contracts;
 namespace GarmeVan.WebViewApp.AppMethods
 {
     /// <summary>Sets an event (ready).</summary>
-    internal class SetEvent : ICefRPCMethodHandler
+    internal class SetEvent : RunAction
     {
-        private readonly ICefAppCommands appCommands;
-        private readonly ManualResetEvent resetEvent;
-
         public SetEvent(IUnityContainer container, ICefAppCommands appCommands, ManualResetEvent resetEvent)
+            : base(container, appCommands, () => resetEvent.Set())
         {
-            this.appCommands = appCommands;
-            this.resetEvent = resetEvent;
-        }
-
-        public void Perform(string messageId, JArray args)
-        {
-            resetEvent.Set();
-            appCommands.SendResponse(messageId, null);
         }
     }
 
@@ -49,18 +39,11 @@ namespace GarmeVan.WebViewApp.AppMethods
     }
 
     /// <summary>Acknowledges the process's shutdown notice.</summary>
-    internal class Shutdown : ICefRPCMethodHandler
+    internal class Shutdown : RunAction
     {
-        private readonly ICefAppCommands appCommands;
-
         public Shutdown(IUnityContainer container, ICefAppCommands appCommands)
+            : base(container, appCommands, () => { })
         {
-            this.appCommands = appCommands;
-        }
-
-        public void Perform(string messageId, JArray args)
-        {
-            appCommands.SendResponse(messageId, null);
         }
     }
 }

@@ -24,7 +24,8 @@ namespace GarmeVan.Core
 
         public SurfAreaRestriction CheckRestrictions(string url, bool isSubFrame)
         {
-            if (!CanFilter || GarmeVanLegacyConfig.MatchesAny(config.Config["surfArea"]["allowedUrls"], url))
+            var allowedUrls = config.Config["surfArea"]?["allowedUrls"];
+            if (allowedUrls?.HasValues != true || GarmeVanLegacyConfig.MatchesAny(allowedUrls, url))
             {
                 return SurfAreaRestriction.Allowed;
             }
