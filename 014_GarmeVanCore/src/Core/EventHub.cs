@@ -20,5 +20,22 @@ namespace GarmeVan.Core
                 list.Add(handler);
             }
         }
+
+        public void Publish(string topic, object args)
+        {
+            List<Action<object>> list;
+            lock (handlers)
+            {
+                if (!handlers.TryGetValue(topic, out list))
+                {
+                    return;
+                }
+                list = new List<Action<object>>(list);
+            }
+            foreach (var handler in list)
+            {
+                handler(args);
+            }
+        }
     }
 }

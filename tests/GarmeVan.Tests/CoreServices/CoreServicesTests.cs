@@ -24,14 +24,14 @@ namespace GarmeVan.Tests.CoreServices
             new Lazy<IUnityContainer>(() => Modules.InitializeModules(new[] { typeof(GarmeVan.Core.Module) }));
 
         /// <summary>A container whose legacy host's settings name the given kiosk configuration (null: no host).</summary>
-        private static IUnityContainer Host(string kioskConfig)
+        private static IUnityContainer Host(string kioskConfig, string hostSettings = "", string dir = null)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "garmevan-core-" + Guid.NewGuid().ToString("N"));
+            dir = dir ?? Path.Combine(Path.GetTempPath(), "garmevan-core-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             if (kioskConfig != null)
             {
                 File.WriteAllText(Path.Combine(dir, "config.json"), kioskConfig);
-                File.WriteAllText(Path.Combine(dir, "settings.json"), "{ \"configFile\": \"config.json\" }");
+                File.WriteAllText(Path.Combine(dir, "settings.json"), "{ \"configFile\": \"config.json\"" + hostSettings + " }");
             }
             Environment.SetEnvironmentVariable("GARMEVAN_LEGACYHOST_SETTINGS", Path.Combine(dir, "settings.json"));
             try
@@ -79,6 +79,23 @@ namespace GarmeVan.Tests.CoreServices
             programFlow.PerformLogout();
 
             Assert.Equal(new[] { "quit 1", "reset" }, events);
+        }
+
+        [Fact]
+        public void HostServices_FollowTheHostsSettings()
+        {
+            string marker = Path.Combine(Path.GetTempPath(), "garmevan-app-" + Guid.NewGuid().ToString("N"));
+            var host = Host("{}", ", \"traywindow\": { \"height\": 40, \"visible\": true }, \"onScreenKeyboard\": { \"top\": 500, \"right\": 800, \"docked\": true }," +
+                " \"applications\": [{ \"path\": \"/usr/bin/touch\", \"arguments\": \"" + marker + "\" }]");
+            Assert.Equal(40, host.Resolve<IGarmeVanLegacyTraywindowInfo>().Height);
+            var keyboard = host.Resolve<IOnScreenKeyboard>();
+            Assert.Equal(new Rect { Top = 500, Right = 800 }, keyboard.KeyboardRect);
+            Assert.True(keyboard.IsKeyboardDocked);
+            var apps = host.Resolve<IExternalApps>();
+            Assert.False(apps.TryRunLegacy("/usr/bin/other", false));
+            Assert.True(apps.TryRunLegacy("/usr/bin/touch", false));
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(marker), 5000));
+            File.Delete(marker);
         }
 
         [Fact]

@@ -15,6 +15,7 @@ using Xunit;
 
 namespace GarmeVan.Tests.ObjectModel
 {
+    [Collection("CoreServices")]
     public class ObjectModelTests
     {
         static readonly string Dir = AppDomain.CurrentDomain.BaseDirectory;
@@ -68,7 +69,7 @@ namespace GarmeVan.Tests.ObjectModel
         [InlineData("system.windows.skLegacy.siteSkin.getTaskbarVisible", "[]", "true")]
         [InlineData("system.windows.skLegacy.externalApps.tryRunLegacy", "[\"x\",false]", "false")]
         [InlineData("system.windows.skLegacy.skLegacyBrowserWindow.create", "[0,0,10,10,\"about:blank\"]", "true")]
-        [InlineData("system.windows.skLegacy.skLegacyTraywindowInfo.visible", "[]", "false")]
+        [InlineData("system.windows.skLegacy.skLegacyTraywindowInfo.visible", "[]", "true")]
         [InlineData("system.windows.skLegacy.skLegacy.garmeVanDirectory", "[]", "*/")]
         [InlineData("system.fileIcon.getUrl", "[\".txt\",true]", "*data:image/png;base64,")]
         [InlineData("system.fileModule.getAssociatedExecutable", "[\"x.unknown\"]", "null")]
@@ -123,6 +124,14 @@ namespace GarmeVan.Tests.ObjectModel
             Call("system.windows.skLegacy.screenSaver.start", "[]");
             Assert.Equal(new[] { "CB:[13]", "CB:[14]" }, new[] { Next(), Next() }.OrderBy(l => l));
             Call("system.windows.skLegacy.screenSaver.stop", "[]");
+            Call("system.garmeVan.registerEscGestureListener", "[21]");
+            Call("system.garmeVan.registerCustomCommandListener", "[22]");
+            Call("system.windows.skLegacy.devices.registerDeviceDataReceivedListener", "[23]");
+            Call("system.windows.skLegacy.devices.registerForDeviceData", "[\"scanner\"]");
+            // what the host gets from the user, the server and its devices
+            File.AppendAllText(Path.Combine(Dir, "GarmeVan.LegacyHost.events"),
+                "[\"escapeGesture\"]\n[\"customCommand\",\"open\",\"door\"]\n[\"deviceData\",\"other\",\"1\"]\n[\"deviceData\",\"scanner\",\"42\"]\n");
+            Assert.Equal(new[] { "CB:[21]", "CB:[22,\"open\",\"door\"]", "CB:[23,\"scanner\",\"42\"]" }, new[] { Next(), Next(), Next() });
 
             engine.ObjectModel.Dispose();
             Call("system.io.fileSystem.ReadTextFile", $"[{JsonConvert.ToString(file)},15]");

@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using System.IO.Pipes;
-using System.Reflection;
 using System.Threading.Tasks;
+using GarmeVan.Base;
 using GarmeVan.ContentServiceClient;
 using GarmeVan.Core.Contracts.SkLegacy;
 using Microsoft.Practices.Unity;
@@ -11,6 +11,7 @@ using Xunit;
 
 namespace GarmeVan.Tests.Programs
 {
+    [Collection("CoreServices")]
     public class ContentServiceClientTests
     {
         private static string ReadLine(StreamReader reader)
@@ -42,8 +43,8 @@ namespace GarmeVan.Tests.Programs
                     Assert.Equal("{\"method\":\"setConfiguration\",\"id\":0,\"params\":[true,\"http://127.0.0.1:8080/\",\"content\"]}", ReadLine(reader));
                     Assert.Equal("{\"method\":\"setIsUserActive\",\"id\":1,\"params\":[true]}", ReadLine(reader));
 
-                    var container = (IUnityContainer)typeof(Program).GetField("container", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program);
-                    var screenSaver = container.Resolve<IScreenSaver>();
+                    // another process served by the same host begins the screen saver
+                    var screenSaver = Modules.InitializeModules(new[] { typeof(GarmeVan.Core.Module) }).Resolve<IScreenSaver>();
                     screenSaver.Start();
                     Assert.Equal("{\"method\":\"setIsUserActive\",\"id\":2,\"params\":[false]}", ReadLine(reader));
 
@@ -55,6 +56,8 @@ namespace GarmeVan.Tests.Programs
                     reader = new StreamReader(server);
                     Assert.StartsWith("{\"method\":\"setConfiguration\",\"id\":0,", ReadLine(reader));
                     Assert.Equal("{\"method\":\"setIsUserActive\",\"id\":1,\"params\":[true]}", ReadLine(reader));
+                    screenSaver.ChangeIdleTime(300);
+                    Assert.Equal("{\"method\":\"setIsUserActive\",\"id\":2,\"params\":[false]}", ReadLine(reader));
                 }
                 server.Dispose();
             }

@@ -299,6 +299,18 @@ namespace GarmeVan.Tests.WebView
         }
 
         [Fact]
+        public void ShowsTheOnScreenKeyboardWhileAnEditableFieldHasTheFocus()
+        {
+            using (var app = new WebViewAppProcess(Page("_garmeVan.call('system.windows.skLegacy.onScreenKeyboard.onVisibilityChange', [function (v) { console.log('keyboard ' + v); }])" +
+                                                        ".then(function () { var input = document.createElement('input'); return input.focus().then(function () { return input.blur(); }); });")))
+            {
+                app.WaitFor("page: keyboard true");
+                app.WaitFor("page: keyboard false");
+                Assert.Equal(0, app.Quit());
+            }
+        }
+
+        [Fact]
         public void AsksBeforeLoadingPagesWithCertificateErrors()
         {
             var port = FreePort();

@@ -15,6 +15,7 @@ namespace GarmeVan.WebView.Messages.App
 
       public override void Perform(string messageId, JArray args) {
          var inputNodeHasFocus = (bool)args[0];
+         this.onScreenKeyboard.Visible = inputNodeHasFocus;
          this.SendResponse(messageId, null);
       }
    }

@@ -3,7 +3,7 @@ using GarmeVan.Core.Contracts;
 
 namespace GarmeVan.Core
 {
-    /// <summary>Commands to the host; the host sends none back here.</summary>
+    /// <summary>Commands to the host, and those the host receives.</summary>
     public class CustomCommands : ICustomCommands
     {
         private readonly IGarmeVanLegacy legacy;
@@ -13,6 +13,7 @@ namespace GarmeVan.Core
         public CustomCommands(IGarmeVanLegacy legacy)
         {
             this.legacy = legacy;
+            legacy.Tell(o => o.CustomCommandReceived += new Action<string, string>((command, argument) => CustomCommandReceived?.Invoke(command, argument)));
         }
 
         public void SendCustomCommand(string command, string argument)

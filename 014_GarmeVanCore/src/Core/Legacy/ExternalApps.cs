@@ -1,11 +1,19 @@
 using System.Diagnostics;
 using System.IO;
+using GarmeVan.Core.Contracts;
 using GarmeVan.Core.Contracts.SkLegacy;
 
 namespace GarmeVan.Core
 {
     public class ExternalApps : IExternalApps
     {
+        private readonly IGarmeVanLegacy legacy;
+
+        public ExternalApps(IGarmeVanLegacy legacy)
+        {
+            this.legacy = legacy;
+        }
+
         /// <summary>Starts the program, unless it runs already and is only to be activated.</summary>
         public void Run(string path, bool activateWhenRunning)
         {
@@ -16,10 +24,10 @@ namespace GarmeVan.Core
             Process.Start(new ProcessStartInfo(path) { UseShellExecute = false });
         }
 
-        /// <summary>The host's own application list; none here.</summary>
+        /// <summary>Runs the program through the host's own application list; false if the list lacks it.</summary>
         public bool TryRunLegacy(string path, bool activateWhenRunning)
         {
-            return false;
+            return legacy.Ask(o => (bool)o.ExternalApps.TryRun(path, activateWhenRunning), false);
         }
     }
 }

@@ -4,7 +4,7 @@ using GarmeVan.Core.Contracts.SkLegacy;
 
 namespace GarmeVan.Core
 {
-    /// <summary>The host's session flow: logout, quit, restart, and its Quit/Reset events.</summary>
+    /// <summary>The host's session flow: logout, quit, restart, its Quit/Reset events and the escape gesture.</summary>
     public class ProgramFlow : IProgramFlow
     {
         private readonly IGarmeVanLegacy legacy;
@@ -13,13 +13,14 @@ namespace GarmeVan.Core
         public event Action Reset;
         public event Action<string, int, string> EmulatedDeviceData;
 
-        public ProgramFlow(IGarmeVanLegacy legacy)
+        public ProgramFlow(IGarmeVanLegacy legacy, IEventHub eventHub)
         {
             this.legacy = legacy;
             legacy.Tell(o =>
             {
                 o.ProgramFlow.Quit += new Action<int>(mode => Quit?.Invoke(mode));
                 o.ProgramFlow.Reset += new Action(() => Reset?.Invoke());
+                o.EscapeGesture += new Action(() => eventHub.Publish("GarmeVan.Main.EscapeGestureDetected", null));
             });
         }
 
