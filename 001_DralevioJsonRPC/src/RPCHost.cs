@@ -345,7 +345,7 @@ namespace Dralevio.JsonRPC
 					pendingResponses.Remove(response.Id);
 				}
 				// deserialize full message
-				var deserializedResponse = (Response)JsonConvert.DeserializeObject(message, pendingResponse.GetType());
+				var deserializedResponse = (Response)JsonConvert.DeserializeObject(message, pendingResponse.GetType(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
 				// assign values to the pending response so the caller, who is waiting for the response can receive it
 				pendingResponse.Error = deserializedResponse.Error;

@@ -376,7 +376,7 @@ namespace Dralevio.Data.Configuration
 			else 
 			{
 				System.Type lk_SourceType = lk_Value.GetType();
-				if (lk_SourceType == ak_Type || lk_SourceType.IsAssignableFrom(ak_Type))
+				if (lk_SourceType == ak_Type || ak_Type.IsAssignableFrom(lk_SourceType))
 				{
 					ak_Object = lk_Value;
 				}

@@ -9,13 +9,27 @@ using Dralevio.Collections.SpecializedT;
 using Dralevio.Common;
 using Dralevio.Common.Components;
 using Dralevio.Configuration;
+using Dralevio.Configuration.ReaderWriter;
 using Dralevio.Data;
 using Dralevio.Data.Collections.SpecializedT;
+using Dralevio.Data.Configuration;
 using Microsoft.Practices.Unity;
 using Xunit;
 
 namespace GarmeVan.Tests.Data
 {
+	[ConfigurationElement]
+	public class k_BlobRow
+	{
+		[ConfigurationProperty] public string Name { get; set; }
+		[ConfigurationProperty] public object Data { get; set; }
+	}
+
+	public class k_BlobTable
+	{
+		[ConfigurationProperty("Rows")] [ConfigurationList("Row")] public List<k_BlobRow> Rows { get; set; }
+	}
+
 	public class DataTests : IDisposable
 	{
 		private readonly string ms_Dir = Path.Combine(Path.GetTempPath(), "dralevio-data-" + Guid.NewGuid().ToString("N"));
@@ -142,6 +156,22 @@ namespace GarmeVan.Tests.Data
 		}
 
 		[Fact]
+		public void Blackboard_AddsOverAnExpiredKey()
+		{
+			using (var lk_Manager = k_SQLiteBlackboardManager.CreateForPath(Sqlite, DbPath("a.db"), null))
+			{
+				IBlackboard lk_Board = lk_Manager.Get("app.");
+				foreach (var ls_Key in new[] { "k1", "k2" })
+				{
+					lk_Board[ls_Key] = new r_Expirable(0, DateTime.UtcNow.AddMinutes(-1));
+					lk_Board.Add(ls_Key, new r_Expirable(ls_Key, Later));
+					Assert.Equal(ls_Key, lk_Board[ls_Key].Value);
+				}
+				Assert.Throws<ArgumentException>(() => lk_Board.Add("k1", new r_Expirable(0, Later)));
+			}
+		}
+
+		[Fact]
 		public void TrackedBoards_ExchangeChangesAndDeletions()
 		{
 			using (var lk_Manager = k_SQLiteBlackboardManager.CreateForPath(Sqlite, DbPath("t.db"), "sync."))
@@ -207,6 +237,28 @@ namespace GarmeVan.Tests.Data
 				lk_Manager.RemoveChangeHandler(lk_Handler);
 				lk_Manager.Get("app.").Set("user.2", new r_Expirable(1, Later));
 				Assert.Equal(3, lk_Events.Count);
+			}
+		}
+
+		[Fact]
+		public void DbElementReader_ReadsBlobsIntoObjectProperties()
+		{
+			var lk_Settings = new Dictionary<string, k_ConnectionStringSetting> { { "Default", new k_ConnectionStringSetting { ConnectionString = "Data Source=" + DbPath("r.db"), ProviderName = "System.Data.SQLite" } } };
+			k_DataTools.DbDataProvider = new k_DbDataProvider(lk_Settings, "Default");
+			try
+			{
+				using (DbConnection lk_Connection = k_DataTools.DbDataProvider.CreateConnection())
+				{
+					lk_Connection.Open();
+					lk_Connection.ExecuteNonQuery("CREATE TABLE t (Name TEXT, Data BLOB); INSERT INTO t VALUES ('a', x'0102'), ('b', x'03')");
+				}
+				var lk_Table = new k_BlobTable();
+				new k_ConfigurationElementProcessor(typeof(k_BlobTable), "t").Read(lk_Table, new k_DbElementReader(null));
+				Assert.Equal(new[] { "a:01-02", "b:03" }, lk_Table.Rows.Select(ak_Row => ak_Row.Name + ":" + BitConverter.ToString((byte[])ak_Row.Data)));
+			}
+			finally
+			{
+				k_DataTools.Terminate();
 			}
 		}
 

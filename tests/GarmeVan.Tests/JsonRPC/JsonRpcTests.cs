@@ -146,5 +146,27 @@ namespace GarmeVan.Tests.JsonRPC
             Thread.Sleep(300);
             Assert.Equal(1, connecting);
         }
+
+        [Fact]
+        public void RemoteErrorReplyReachesAValueTypedCall()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            using (var server = new MessageServer(port))
+            using (var client = new MessageClient("127.0.0.1", port, true))
+            {
+                new RPCHost(server, false).RegisterInterface<ICalc>(new Calc());
+                var clientHost = new RPCHost(client, false);
+
+                var missing = clientHost.Invoke<int, ICalc>("Discount", 10);
+                var stamp = clientHost.Invoke<DateTime, ICalc>("Stamp", 1);
+                Assert.True(SpinWait.SpinUntil(() => missing.IsCompleted && stamp.IsCompleted, 5000));
+                Assert.Equal(JsonRPCErrorId.MethodOrInterfaceNotFound, missing.Error.ErrorId);
+                Assert.Equal(JsonRPCErrorId.MethodOrInterfaceNotFound, stamp.Error.ErrorId);
+            }
+        }
     }
 }

@@ -762,7 +762,11 @@ namespace Dralevio.Data.Collections.SpecializedT
 					{
 						try
 						{
-							lk_Command.ExecuteNonQuery();
+							using (DbCommand lk_RetryCommand = CreateInsertCommand(as_Key, lk_ValueBytes, lc_ValueType, ar_Item.ExpirationTime))
+							{
+								lk_RetryCommand.Connection = lk_Session;
+								lk_RetryCommand.ExecuteNonQuery();
+							}
 						}
 						catch (DbException)
 						{
