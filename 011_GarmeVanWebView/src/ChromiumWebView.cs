@@ -60,6 +60,7 @@ namespace GarmeVan.WebView
             WindowHandle = (IntPtr)(parameters.WindowHandle);
             LogNavigation = parameters.LogNavigation;
             ContentFilterLevel = parameters.ContentFilterLevel;
+            isBrowsable = parameters.IsBrowsable;
             navigationByFrameHandler = new NavigationByFrameHandler(this, container);
         }
 

@@ -11,6 +11,7 @@ namespace GarmeVan.WebViewApp
     /// <summary>
     /// The app's main web view: a full-screen Chromium view showing app.manifest.startupPage (webAndNode)
     /// or app.manifest.startupFile (web); a file path is taken relative to the working directory.
+    /// Its content filter level comes from the site coach / surf area, as for views made by scripts.
     /// The window itself belongs to the Chromium process.
     /// </summary>
     public class MainView : IDisposable
@@ -40,7 +41,8 @@ namespace GarmeVan.WebViewApp
                 Height = screen.Height,
                 ShowBorders = false,
                 Closable = false,
-                IsBrowsable = true
+                IsBrowsable = true,
+                ContentFilterLevel = container.Resolve<ISiteCoach>().CanFilter ? 2 : container.Resolve<ISurfArea>().CanFilter ? 1 : 0
             });
         }
 

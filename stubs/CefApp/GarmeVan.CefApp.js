@@ -60,7 +60,7 @@ const event = (view, method, ...params) =>
 function newView() {
     const id = nextView++;
     return views[id] = {
-        id, handle: 0, url: 'about:blank', title: '', pageTitle: '', history: [], index: -1,
+        id, handle: 0, url: 'about:blank', title: '', pageTitle: '', icons: [], history: [], index: -1,
         nav: null, ctx: null, om: null, fullscreen: false,
         props: {
             zoom: 1, popupHandlingMode: 2, allowContextMenu: true, hasBorder: false, canMinimize: false,
@@ -116,7 +116,7 @@ function viewCommand(view, method, p, reply) {
         case 'url': return reply(view.url);
         case 'title': if (!p.length) return reply(view.title || view.pageTitle); view.title = p[0]; return;
         case 'pageTitle': return reply(view.pageTitle);
-        case 'pageFavIcons': return reply([]);
+        case 'pageFavIcons': return reply(view.icons);
         case 'canGoBack': return reply(view.index > 0);
         case 'canGoForward': return reply(view.index < view.history.length - 1);
         case 'loadUrl': return navigate(view, p[0]);
@@ -146,7 +146,7 @@ function viewCommand(view, method, p, reply) {
 }
 
 // Loads a URL the way Chromium reports it: loadingStateChange, beforeBrowse, the fetch (with the
-// auth, certificate and download questions), addressChange, loadStart, title, scripts, loadEnd.
+// auth, certificate and download questions), addressChange, loadStart, title, icon links, scripts, loadEnd.
 // A newer navigation of the same view abandons this one.
 async function navigate(view, url, historyIndex) {
     const nav = view.nav = {};
@@ -184,6 +184,9 @@ async function navigate(view, url, historyIndex) {
         await step('loadStart', enc(page.url), true, '');
         const html = page.body.toString();
         check(await setTitle(view, ((/<title[^>]*>([\s\S]*?)<\/title>/i.exec(html) || [])[1] || page.url).trim()));
+        view.icons = [...html.matchAll(/<link\b[^>]*>/gi)].filter(m => /\brel\s*=\s*["']?[^"'>]*\bicon\b/i.test(m[0]))
+            .map(m => (/\bhref\s*=\s*["']?([^"'\s>]+)/i.exec(m[0]) || [])[1]).filter(Boolean).map(href => new URL(href, page.url).href);
+        if (view.icons.length) await step('faviconURLChange', ...view.icons);
         const withObjectModel = check(await request(null, 'mustApplyObjectModel', [enc(page.url)], 5000));
         view.ctx = sandbox(view, withObjectModel === true);
         for (const m of html.matchAll(/<script\b([^>]*)>([\s\S]*?)<\/script>/gi)) {
@@ -245,7 +248,8 @@ async function load(view, url) {
     throw Object.assign(new Error('too many redirects'), { code: 'TOO_MANY_REDIRECTS' });
 }
 
-// Statuses as the host's DownloadStatus: 0 in progress, 1 complete, 2 canceled.
+// Statuses as the host's DownloadStatus: 0 in progress, 1 complete, 2 canceled. The body is written in parts
+// of 64 KiB, each with a progress report; a cancel stops it and drops the part-written file.
 async function download(page) {
     const id = nextDownload++, d = downloads[id] = {}, size = page.body.length;
     const name = (/filename=\s*"?([^";]+)/i.exec(page.headers['content-disposition']) || [])[1]
@@ -253,14 +257,20 @@ async function download(page) {
     const answer = await request(null, 'requestDownload',
         [id, enc(page.url), page.headers['content-type'] || 'application/octet-stream', size, name, false]);
     if (answer && !answer.shouldCancel) {
+        let received = 0;
         await request(null, 'reportDownloadUpdate', [id, 0, size, 0], 5000);
         try {
-            if (!d.canceled) fs.writeFileSync(answer.destination, page.body);
+            fs.writeFileSync(answer.destination, '');
+            while (received < size && !d.canceled) {
+                fs.appendFileSync(answer.destination, page.body.subarray(received, received = Math.min(size, received + 65536)));
+                await request(null, 'reportDownloadUpdate', [id, received, size, 0], 5000);
+            }
         } catch (e) {
             log('download', e.message);
             d.canceled = true;
         }
-        await request(null, 'reportDownloadUpdate', [id, d.canceled ? 0 : size, size, d.canceled ? 2 : 1], 5000);
+        if (d.canceled) fs.rmSync(answer.destination, { force: true });
+        await request(null, 'reportDownloadUpdate', [id, received, size, d.canceled ? 2 : 1], 5000);
     }
     delete downloads[id];
 }

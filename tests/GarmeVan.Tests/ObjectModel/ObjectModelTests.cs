@@ -44,6 +44,7 @@ namespace GarmeVan.Tests.ObjectModel
         [Theory]
         [InlineData("system.io.fileSystem.Exists", "[\"objectModelEcho.js\"]", "true")]
         [InlineData("system.environment.getVariable", "[\"isRootApp\"]", "\"False\"")]
+        [InlineData("system.environment.getVariable", "[\"chromiumVersion\"]", "\"1.0.0-stand-in\"")]
         [InlineData("system.language.getString", "[\"no such id\"]", "null")]
         [InlineData("system.version.majorVersion", "[]", "1")]
         [InlineData("system.security.runningAsLimitedUser", "[]", "false")]

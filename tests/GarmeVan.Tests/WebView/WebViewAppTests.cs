@@ -108,6 +108,42 @@ namespace GarmeVan.Tests.WebView
         }
 
         [Fact]
+        public void CountsPopupsAgainstTheWindowLimit()
+        {
+            var pages = Page("function canOpen() { return _garmeVan.call('system.ui.views.web.canOpenBrowsableWebView', [true]).then(function (r) { console.log('can open ' + r); }); }" +
+                             " open('popup.html').then(canOpen).then(function () { return open('popup.html'); }).then(canOpen);");
+            pages["popup.html"] = "<html><head><title>Popup</title></head></html>";
+            using (var app = new WebViewAppProcess(pages, (config, dir) => config["dialogs"]["maxAllowedWindows"] = 3))
+            {
+                // the main view and one popup leave room for one more window, the second popup reaches the limit
+                app.WaitFor("page: can open true");
+                app.WaitFor("page: can open false");
+                WebViewAppProcess.Type("GarmeVan", "\n"); // no more windows can be opened
+                Assert.Equal(0, app.Quit());
+            }
+        }
+
+        [Fact]
+        public void TellsScriptsThePagesIcons()
+        {
+            var pages = Page("var child; _garmeVan.call('system.ui.views.web.create', ['child', -1]).then(function (id) { child = id;" +
+                             " return _garmeVan.call('system.ui.views.web.registerPageFaviconChangeListener', [_garmeVan.registerCallback(function (icon) { console.log('icon ' + icon); }), id]); })" +
+                             ".then(function () { return _garmeVan.call('system.ui.views.web.navigate', [child, '$DIR/a.html', true]); });");
+            pages["a.html"] = "<html><head><link rel=\"icon\" href=\"a.png\"></head></html>";
+            pages["b.html"] = "<html><head><link href='b.ico' rel='shortcut icon'></head></html>";
+            using (var app = new WebViewAppProcess(pages))
+            {
+                var dir = new System.Uri(app.Dir).AbsoluteUri;
+                app.WaitFor("page: icon " + dir + "/a.png");
+                app.Send("EB03C5127:ViewId:0:_garmeVan.call('system.ui.views.web.getPageFavIcons', [child]).then(function (icons) { console.log('icons ' + icons);" +
+                         " return _garmeVan.call('system.ui.views.web.navigate', [child, '" + dir + "/b.html', true]); })");
+                app.WaitFor("page: icons " + dir + "/a.png");
+                app.WaitFor("page: icon " + dir + "/b.ico");
+                Assert.Equal(0, app.Quit());
+            }
+        }
+
+        [Fact]
         public void ShowsTheJavaScriptQuotaAndSearchDialogsInTheStringTablesWords()
         {
             var pages = Page(@"
@@ -257,14 +293,13 @@ namespace GarmeVan.Tests.WebView
         [Fact]
         public void KeepsToTheUrlWhitelistSurfAreaAndSchemes()
         {
-            var pages = Page("_garmeVan.call('system.ui.views.web.setFilterContent', [0, true]).then(function () {" +
-                             " return _garmeVan.call('system.ui.views.web.setUrlWhitelistFilters', [0, ['file://*/main.html', 'file://*/allowed.html', 'file://*/outside.html', 'ftp://*']]); })" +
+            var pages = Page("_garmeVan.call('system.ui.views.web.setUrlWhitelistFilters', [0, ['file://*/main.html', 'file://*/allowed.html', 'file://*/outside.html', 'ftp://*']])" +
                              ".then(function () { console.log('restricted'); });");
             foreach (var name in new[] { "blocked", "outside", "allowed" })
             {
                 pages[name + ".html"] = "<html><head><title>" + name + "</title></head><body><script>console.log('" + name + " loaded');</script></body></html>";
             }
-            // the surf checks see file URLs as file://path
+            // the main view takes its filter level from the surf area; the surf checks see file URLs as file://path
             using (var app = new WebViewAppProcess(pages, (config, dir) =>
                 config["surfArea"]["allowedUrls"] = new JArray("file://" + dir.TrimStart('/') + "/main.html", "file://" + dir.TrimStart('/') + "/allowed.html")))
             {
@@ -327,6 +362,32 @@ namespace GarmeVan.Tests.WebView
             {
                 server.Kill();
                 Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void CancelsADownloadFromItsNewDownloadListener()
+        {
+            var port = FreePort();
+            var server = Run("node", "-e \"require('http').createServer((q, s) => { s.setHeader('Content-Disposition', 'attachment; filename=GarmeVan.Tests.big.bin');" +
+                                     " s.end(Buffer.alloc(8 << 20)); }).listen(" + port + ", '127.0.0.1')\"", Path.GetTempPath());
+            try
+            {
+                using (var app = new WebViewAppProcess(Page(@"
+                    function download(m, p) { return _garmeVan.call('system.network.fileDownload.' + m, p); }
+                    download('registerNewDownloadListener', [_garmeVan.registerCallback(function (d) { download('cancelDownload', [d.id]); })]);
+                    download('registerStatusChangedListener', [_garmeVan.registerCallback(function (d) { console.log('status ' + d.status); })])
+                      .then(function () { console.log('listening'); });")))
+                {
+                    app.WaitFor("page: listening");
+                    app.Send("8A491A49C:navigate http://127.0.0.1:" + port + "/");
+                    app.WaitFor("page: status 2");
+                    Assert.Equal(0, app.Quit());
+                }
+            }
+            finally
+            {
+                server.Kill();
             }
         }
 
