@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -52,8 +54,9 @@ namespace GarmeVan.Tests.App
         [Fact]
         public void RootAppHostsWebAndNodeAndEndsWhenOneEndsWithAnError()
         {
-            // the launcher's config
-            using (var app = AppProcess(new JObject { ["startupFile"] = "assets/rootApp/main.js", ["isRootApp"] = true, ["type"] = "webAndNode" }))
+            // the launcher's config; a kiosk configuration without apps, as node is killed here and cannot end them
+            TempFile("apps.json", "{\"apps\":[]}");
+            using (var app = AppProcess(RootManifest, "GARMEVAN_LEGACYHOST_SETTINGS", TempFile("host.json", "{\"configFile\":\"apps.json\"}")))
             {
                 app.WaitFor("8A491A49C:ready");
                 app.WaitFor("0375F2D23:ready");
@@ -64,10 +67,47 @@ namespace GarmeVan.Tests.App
             }
         }
 
-        private static ProgramProcess AppProcess(JObject manifest)
+        [Fact]
+        public void RootAppStartsTheKioskAppsAndAnswersTheirAppRequests()
+        {
+            // the example kiosk configuration: a web app on examples/webApp.html, whose page starts examples/nodeApp.js;
+            // every process of the run carries the variable
+            var run = Guid.NewGuid().ToString();
+            bool Left() => Directory.GetDirectories("/proc").Any(dir =>
+            {
+                try { return File.ReadAllText(Path.Combine(dir, "environ")).Contains("GARMEVAN_TESTS_RUN=" + run); }
+                catch (Exception) { return false; } // no process, or not ours to read
+            });
+            using (var app = AppProcess(RootManifest, "GARMEVAN_TESTS_RUN", run))
+            {
+                app.WaitFor("page: loaded GarmeVan web example");
+                app.WaitFor("page: app 1 started app 2");
+                app.WaitFor(",\"about:blank\","); // the answers of examples/nodeApp.js
+                app.WaitFor("page: sendMessage to the second app: {\"result\":true}");
+                app.WaitFor("page: sendMessage to app -1: {\"error\":{\"message\":\"unknown app id -1\"}}");
+                app.Send("0375F2D23:quit"); // node ends the apps it started
+                app.Send("8A491A49C:quit");
+                for (var end = DateTime.UtcNow.AddSeconds(30); Left() && DateTime.UtcNow < end;) Thread.Sleep(200);
+                Assert.False(Left(), "a process of the run is left");
+                Assert.Equal(0, app.WaitForExit());
+            }
+        }
+
+        private static readonly JObject RootManifest = new JObject { ["startupFile"] = "assets/rootApp/main.js", ["isRootApp"] = true, ["type"] = "webAndNode" };
+
+        /// <summary>Starts the App with the environment variable set, if one is given.</summary>
+        private static ProgramProcess AppProcess(JObject manifest, string variable = null, string value = null)
         {
             var json = new JObject { ["app"] = new JObject { ["manifest"] = manifest }, ["global"] = new JObject() }.ToString();
-            return new ProgramProcess("GarmeVan.App.exe", "config=" + Convert.ToBase64String(Encoding.UTF8.GetBytes(json)));
+            if (variable != null) Environment.SetEnvironmentVariable(variable, value);
+            try
+            {
+                return new ProgramProcess("GarmeVan.App.exe", "config=" + Convert.ToBase64String(Encoding.UTF8.GetBytes(json)));
+            }
+            finally
+            {
+                if (variable != null) Environment.SetEnvironmentVariable(variable, null);
+            }
         }
     }
 }
