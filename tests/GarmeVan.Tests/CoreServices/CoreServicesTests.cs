@@ -24,9 +24,9 @@ namespace GarmeVan.Tests.CoreServices
             new Lazy<IUnityContainer>(() => Modules.InitializeModules(new[] { typeof(GarmeVan.Core.Module) }));
 
         /// <summary>A container whose legacy host's settings name the given kiosk configuration (null: no host).</summary>
-        private static IUnityContainer Host(string kioskConfig, string hostSettings = "", string dir = null)
+        private static IUnityContainer Host(string kioskConfig, string hostSettings = "")
         {
-            dir = dir ?? Path.Combine(Path.GetTempPath(), "garmevan-core-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "garmevan-core-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             if (kioskConfig != null)
             {
