@@ -15,9 +15,9 @@ namespace GarmeVan.Tests
         private readonly List<string> lines = new List<string>();
         private Process process;
 
-        public ProgramProcess(string exe, string arguments)
+        public ProgramProcess(string exe, string arguments, IDictionary<string, string> environment = null)
         {
-            Start(exe, arguments, new Dictionary<string, string>());
+            Start(exe, arguments, environment ?? new Dictionary<string, string>());
         }
 
         protected ProgramProcess()

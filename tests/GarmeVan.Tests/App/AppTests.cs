@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -99,15 +100,8 @@ namespace GarmeVan.Tests.App
         private static ProgramProcess AppProcess(JObject manifest, string variable = null, string value = null)
         {
             var json = new JObject { ["app"] = new JObject { ["manifest"] = manifest }, ["global"] = new JObject() }.ToString();
-            if (variable != null) Environment.SetEnvironmentVariable(variable, value);
-            try
-            {
-                return new ProgramProcess("GarmeVan.App.exe", "config=" + Convert.ToBase64String(Encoding.UTF8.GetBytes(json)));
-            }
-            finally
-            {
-                if (variable != null) Environment.SetEnvironmentVariable(variable, null);
-            }
+            return new ProgramProcess("GarmeVan.App.exe", "config=" + Convert.ToBase64String(Encoding.UTF8.GetBytes(json)),
+                variable == null ? null : new Dictionary<string, string> { [variable] = value });
         }
     }
 }
