@@ -142,8 +142,8 @@ namespace GarmeVan.WebViewApp
             {
                 debug.WriteLine($"GarmeVan.CefApp.exe Exited: {exitCode}");
                 cefExitCode = exitCode;
-                ShouldExit = true;
                 ExitCode = messageProcessing.QuitReason == "logout" ? 1 : cefExitCode;
+                ShouldExit = true;
                 cefProcessExited.Set();
             });
         }

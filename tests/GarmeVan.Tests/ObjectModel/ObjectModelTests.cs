@@ -129,10 +129,15 @@ namespace GarmeVan.Tests.ObjectModel
             Call("system.garmeVan.registerCustomCommandListener", "[22]");
             Call("system.windows.skLegacy.devices.registerDeviceDataReceivedListener", "[23]");
             Call("system.windows.skLegacy.devices.registerForDeviceData", "[\"scanner\"]");
+            Call("system.windows.skLegacy.onScreenKeyboard.onNewLayout", "[24]");
             // what the host gets from the user, the server and its devices
             File.AppendAllText(Path.Combine(Dir, "GarmeVan.LegacyHost.events"),
-                "[\"escapeGesture\"]\n[\"customCommand\",\"open\",\"door\"]\n[\"deviceData\",\"other\",\"1\"]\n[\"deviceData\",\"scanner\",\"42\"]\n");
+                "[\"escapeGesture\"]\n[\"customCommand\",\"open\",\"door\"]\n[\"deviceData\",\"other\",\"1\"]\n[\"deviceData\",\"scanner\",\"42\"]\n" +
+                "[\"keyboardRect\",0,500,800,768]\n[\"keyboardRect\",0,400,1024,768]\n");
             Assert.Equal(new[] { "CB:[21]", "CB:[22,\"open\",\"door\"]", "CB:[23,\"scanner\",\"42\"]" }, new[] { Next(), Next(), Next() });
+            Assert.Equal("CB:[24,{\"left\":0,\"top\":500,\"right\":800,\"bottom\":768}]", Next());
+            Assert.Equal("CB:[24,{\"left\":0,\"top\":400,\"right\":1024,\"bottom\":768}]", Next());
+            Assert.Equal("{\"left\":0,\"top\":400,\"right\":1024,\"bottom\":768}", Call("system.windows.skLegacy.onScreenKeyboard.keyboardRect", "[]")["result"].ToString(Formatting.None));
 
             engine.ObjectModel.Dispose();
             Call("system.io.fileSystem.ReadTextFile", $"[{JsonConvert.ToString(file)},15]");

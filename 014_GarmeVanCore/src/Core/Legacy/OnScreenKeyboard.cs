@@ -22,6 +22,8 @@ namespace GarmeVan.Core
                 o.OnScreenKeyboard.FullKeyboard += new Action(() => FullKeyboard?.Invoke());
                 o.OnScreenKeyboard.SmallKeyboard += new Action(() => SmallKeyboard?.Invoke());
                 o.OnScreenKeyboard.VisibilityChange += new Action<bool>(visible => VisibilityChange?.Invoke(visible));
+                o.OnScreenKeyboard.NewLayout += new Action<int, int, int, int>((left, top, right, bottom) =>
+                    NewLayout?.Invoke(new Rect { Left = left, Top = top, Right = right, Bottom = bottom }));
             });
         }
 

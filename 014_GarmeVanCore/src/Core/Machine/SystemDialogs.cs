@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Forms;
@@ -6,7 +7,7 @@ using Newtonsoft.Json.Linq;
 
 namespace GarmeVan.Core
 {
-    /// <summary>Notices to the user, each in its own message box that does not hold up the caller.</summary>
+    /// <summary>Notices to the user, each in a message box that does not hold up the caller; one box at a time.</summary>
     public class SystemDialogs : ISystemDialogs
     {
         private static readonly Dictionary<DialogType, string> Texts = new Dictionary<DialogType, string>
@@ -19,6 +20,10 @@ namespace GarmeVan.Core
             { DialogType.DownloadNotAllowed, "Download from {url} is not allowed according to the list of allowed download urls." },
         };
 
+        /// <summary>Boxes wait here for the one dialog thread, which shows them in turn.</summary>
+        private static readonly BlockingCollection<string> Pending = new BlockingCollection<string>();
+        private static Thread dialogThread;
+
         public void DisplayDialog(DialogType type, object parent = null, bool suppressable = false, JObject properties = null)
         {
             string text = Texts[type];
@@ -30,10 +35,23 @@ namespace GarmeVan.Core
                 }
             }
 
-            var thread = new Thread(() => MessageBox.Show(text, "GarmeVan"));
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.IsBackground = true;
-            thread.Start();
+            Pending.Add(text);
+            lock (Pending)
+            {
+                if (dialogThread == null)
+                {
+                    dialogThread = new Thread(() =>
+                    {
+                        foreach (string next in Pending.GetConsumingEnumerable())
+                        {
+                            MessageBox.Show(next, "GarmeVan");
+                        }
+                    });
+                    dialogThread.SetApartmentState(ApartmentState.STA);
+                    dialogThread.IsBackground = true;
+                    dialogThread.Start();
+                }
+            }
         }
     }
 }
