@@ -230,6 +230,8 @@ namespace GarmeVan.ContentServiceClient
 
         public void Dispose()
         {
+            screenSaver.ScreenSaverBegin -= ScreenSaver_ScreenSaverChange;
+            screenSaver.ScreenSaverEnd -= ScreenSaver_ScreenSaverChange;
             client.Abort();
             this.pinger.Stop();
         }

@@ -41,6 +41,7 @@ namespace GarmeVan.ContentServiceClient
             catch (Exception ex)
             {
                 logger.ErrorException(ex.Message, ex);
+                return 1;
             }
             return 0;
         }

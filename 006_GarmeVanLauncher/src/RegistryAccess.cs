@@ -77,13 +77,14 @@ namespace GarmeVan.Launcher
                 {
                     // A null value deletes the value. DeleteValue throws if that value does not
                     // exist, while CreateSubKey opens the key path or creates it first.
+                    using RegistryKey subKey = subKeyHive.CreateSubKey(path);
                     if (value == null)
                     {
-                        subKeyHive.CreateSubKey(path).DeleteValue(valueName);
+                        subKey.DeleteValue(valueName);
                     }
                     else
                     {
-                        subKeyHive.CreateSubKey(path).SetValue(valueName, value);
+                        subKey.SetValue(valueName, value);
                     }
                 }
             }
@@ -95,13 +96,14 @@ namespace GarmeVan.Launcher
                     ? RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64)
                     : RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32))
                 {
+                    using RegistryKey subKey = subKeyHive.CreateSubKey(path);
                     if (value == null)
                     {
-                        subKeyHive.CreateSubKey(path).DeleteValue(valueName);
+                        subKey.DeleteValue(valueName);
                     }
                     else
                     {
-                        subKeyHive.CreateSubKey(path).SetValue(valueName, value);
+                        subKey.SetValue(valueName, value);
                     }
                 }
             }

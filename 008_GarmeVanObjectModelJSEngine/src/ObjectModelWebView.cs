@@ -67,15 +67,10 @@ namespace GarmeVan.ObjectModelJSEngine
       // while the inner factory receives an EmptyWebViewCreationParams instance.
       this.parameters = parameters is EmptyWebViewCreationParams ? (WebViewCreationParams) null : parameters;
       this.webView = factory.Create(browserType, parameters);
-      // The lambda reads Loaded when the event fires, so a Loaded callback assigned after
-      // construction is still called.
-      this.webView.Loaded += (Action) (() =>
-      {
-        Action loaded = this.Loaded;
-        if (loaded == null)
-          return;
-        loaded();
-      });
+      // The handlers read Loaded and Ready when the inner view fires, so callbacks assigned after
+      // construction are still called.
+      this.webView.Loaded += new Action(this.WebBrowser_Loaded);
+      this.webView.Ready += new Action(this.WebBrowser_Ready);
       // When the inner view reports ViewClosed, this wrapper disposes itself, and Dispose in turn
       // calls the inner view's Dispose.
       this.webView.ViewClosed += new Action(this.WebBrowser_ViewClosed);

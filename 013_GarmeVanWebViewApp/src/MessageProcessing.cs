@@ -216,7 +216,7 @@ namespace GarmeVan.WebViewApp
 
         private void MainPingCommand()
         {
-            if (cefReadyEvent.WaitOne())
+            if (cefReadyEvent.WaitOne(0))
             {
                 PingCefApp();
             }

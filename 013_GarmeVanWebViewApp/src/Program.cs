@@ -125,7 +125,16 @@ namespace GarmeVan.WebViewApp
             // 2. Note that we do this here because it is important that CEF is ready before we create our webview window.
             //    However, we already want to start CefSharp right away, because it has a huge initialization and we
             //    can parallelize initializing CEF while we initialize the Host
-            WaitForCefReady(cefReadyEvent, cefProcessExited);
+            try
+            {
+                WaitForCefReady(cefReadyEvent, cefProcessExited);
+            }
+            catch
+            {
+                // The constructor throws, so Dispose never runs: do not leave CEF running
+                cefProcess.TerminatesProcess();
+                throw;
+            }
         }
 
         private void StartCefProcessAndRegister(string newCmdLineArgs, ManualResetEvent cefProcessExited, ManualResetEvent cefReadyEvent)
