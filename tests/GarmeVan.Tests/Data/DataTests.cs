@@ -172,6 +172,19 @@ namespace GarmeVan.Tests.Data
 		}
 
 		[Fact]
+		public void Blackboard_VersionsGoOnAboveTheRowsWhenTheVersionTableIsEmpty()
+		{
+			using (var lk_Manager = k_SQLiteBlackboardManager.CreateForPath(Sqlite, DbPath("v.db"), null))
+				for (int i = 0; i < 5; ++i)
+					lk_Manager.Get("app.").Set("k" + i, new r_Expirable(i, Later));
+			long ll_Max = Scalar("v.db", "SELECT MAX(Version) FROM tblBlackboard");
+			Scalar("v.db", "DELETE FROM tblBlackboardVersion");
+			using (var lk_Manager = k_SQLiteBlackboardManager.CreateForPath(Sqlite, DbPath("v.db"), null))
+				lk_Manager.Get("app.").Set("new", new r_Expirable(1, Later));
+			Assert.True(Scalar("v.db", "SELECT Version FROM tblBlackboard WHERE Key = 'app.new'") > ll_Max);
+		}
+
+		[Fact]
 		public void TrackedBoards_ExchangeChangesAndDeletions()
 		{
 			using (var lk_Manager = k_SQLiteBlackboardManager.CreateForPath(Sqlite, DbPath("t.db"), "sync."))

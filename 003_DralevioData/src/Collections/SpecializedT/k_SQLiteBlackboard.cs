@@ -58,7 +58,7 @@ namespace Dralevio.Data.Collections.SpecializedT
 						lk_Transaction.ExecuteNonQuery("INSERT INTO " + as_TableName + "Version VALUES(1)");
 						k = 1L;
 					}
-					else if (lk_MaxVersion is long && (long) lk_MaxVersion > (long) k)
+					if (lk_MaxVersion is long && (long) lk_MaxVersion > (long) k)
 					{
 						//	fix possible update failure
 						long ll_MaxVersion = (long) lk_MaxVersion;
