@@ -24,6 +24,8 @@ namespace Dralevio.Data.Configuration
 
 		private static DbType MapDbType(ref object ak_Object)
 		{
+			if (ak_Object == null)
+				ak_Object = DBNull.Value;
 			var lk_Type = ak_Object.GetType();
 			if (lk_Type.IsEnum)
 			{
@@ -110,6 +112,8 @@ WHERE tc.TABLE_NAME = @TableName AND CONSTRAINT_TYPE = 'PRIMARY KEY'";
 							ms_KeyName = (string)lk_Reader.GetValue(0);
 						else
 							ms_KeyName = null;
+						if (lk_Reader.Read())
+							ms_KeyName = null;
 					}
 				}
 
@@ -176,19 +180,21 @@ WHERE tc.TABLE_NAME = @TableName AND CONSTRAINT_TYPE = 'PRIMARY KEY'";
 
 			foreach (DbParameter lk_Param in mk_UpdateCommand.Parameters)
 			{
+				if (lk_FieldNames.Length != 0)
+				{
+					lk_FieldNames.Append(", ");
+					lk_InsertParams.Append(", ");
+				}
+
+				lk_FieldNames.Append(lk_Param.SourceColumn);
+				lk_InsertParams.Append(lk_Param.ParameterName);
+
 				if (lk_Param == mk_KeyParameter)
 					ls_KeyParams = lk_Param.SourceColumn + "=" + lk_Param.ParameterName;
 				else
 				{
-					if (lk_FieldNames.Length != 0)
-					{
-						lk_FieldNames.Append(", ");
-						lk_InsertParams.Append(", ");
+					if (lk_UpdateParams.Length != 0)
 						lk_UpdateParams.Append(", ");
-					}
-
-					lk_FieldNames.Append(lk_Param.SourceColumn);
-					lk_InsertParams.Append(lk_Param.ParameterName);
 					lk_UpdateParams.Append(lk_Param.SourceColumn + "=" + lk_Param.ParameterName);
 				}
 			}
@@ -269,6 +275,13 @@ WHERE tc.TABLE_NAME = @TableName AND CONSTRAINT_TYPE = 'PRIMARY KEY'";
 
 		private void DeleteOldRows()
 		{
+			if (mb_CreatingCommands)
+			{
+				// no row was written: the delete command has no key parameter and empties the table
+				mk_DeleteCommand.ExecuteNonQuery();
+				return;
+			}
+
 			if (mk_OldKeyValues == null || mk_OldKeyValues.Count == 0)
 				return;
 
@@ -337,7 +350,11 @@ WHERE tc.TABLE_NAME = @TableName AND CONSTRAINT_TYPE = 'PRIMARY KEY'";
 				case e_State.e_MetaInfos:
 					mk_Transaction = mk_Conn.BeginTransaction(); // Within a transaction to avoid locking issues
 					if (!RetrieveTableInfo())
+					{
+						mk_Transaction.Dispose();
+						mk_Transaction = null;
 						return false;
+					}
 					CreateCommands();
 					break;
 
