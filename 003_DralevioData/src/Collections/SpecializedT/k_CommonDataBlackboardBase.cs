@@ -48,6 +48,7 @@ namespace Dralevio.Data.Collections.SpecializedT
 		protected override bool PrepareSelectValueCommand(DbCommand ak_Command, string as_Key)
 		{
 			ak_Command.Parameters[0].Value = as_Key;
+			ak_Command.Parameters[1].Value = DateTime.UtcNow;
 			return true;
 		}
 
@@ -201,6 +202,7 @@ namespace Dralevio.Data.Collections.SpecializedT
 		protected override bool PrepareDeleteCommand(DbCommand ak_Command, string as_Key)
 		{
 			ak_Command.Parameters[0].Value = as_Key;
+			ak_Command.Parameters[1].Value = DateTime.UtcNow;
 			return true;
 		}
 

@@ -155,6 +155,7 @@ namespace Dralevio.Data.Collections.SpecializedT
 				return false;
 
 			ak_Command.Parameters[0].Value = li_Idx;
+			ak_Command.Parameters[2].Value = DateTime.UtcNow;
 			return true;
 		}
 		#endregion
@@ -366,6 +367,7 @@ namespace Dralevio.Data.Collections.SpecializedT
 				return false;
 
 			ak_Command.Parameters[0].Value = li_Idx;
+			ak_Command.Parameters[2].Value = DateTime.UtcNow;
 			return true;
 		}
 
