@@ -252,6 +252,9 @@ ORDER BY Tbl1.RowNumber",
             sqlQuery.Append(" ORDER BY ");
             sqlQuery.Append(as_KeyColumn);
             sqlQuery.Append(";");
+            if(ai_PageSize > 0) {
+                sqlQuery.Append("SET ROWCOUNT 0;");
+            }
             return sqlQuery.ToString();
         }
 

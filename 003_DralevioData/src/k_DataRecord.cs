@@ -207,8 +207,7 @@ namespace Dralevio.Data
 		// Set to NULL
 		public void SetDBNull(int ai_Field)
 		{
-			mk_Data[ai_Field] = DBNull.Value;
-			mk_DirtyFields[ai_Field] = true;
+			this[ai_Field] = DBNull.Value;
 		}
 
 		public void SetDBNull(Enum ae_Field)
@@ -240,42 +239,45 @@ namespace Dralevio.Data
 			{
 				return false;
 			}
-			for (int i = 0; i < mk_Data.Length; i++)
+			lock (this)
 			{
-				int j = FieldMap[i];
-				if (j != -1 && j < mk_Schema.Columns.Length)
+				for (int i = 0; i < mk_Data.Length; i++)
+				{
+					int j = FieldMap[i];
+					if (j != -1 && j < mk_Schema.Columns.Length)
+					{
+						try
+						{
+							if (ab_Overwrite || !mk_DirtyFields[i])
+							{
+								mk_Data[i] = ak_Reader[mk_Schema.Columns[j].ms_Name];
+							}
+						}
+						catch (IndexOutOfRangeException)
+						{
+							// ignore field not existent in database
+						}
+					}
+				}
+
+				if (ms_KeyColumn != null)
 				{
 					try
 					{
-						if (ab_Overwrite || !mk_DirtyFields[i])
-						{
-							mk_Data[i] = ak_Reader[mk_Schema.Columns[j].ms_Name];
-						}
+						SetKey((int)(ak_Reader[ms_KeyColumn]));
 					}
 					catch (IndexOutOfRangeException)
 					{
-						// ignore field not existent in database
+						throw new Exception("Primary key value missing");
 					}
 				}
-			}
 
-			if (ms_KeyColumn != null)
-			{
-				try
+				mr_LastSelect = DateTime.UtcNow;
+
+				if (ab_Overwrite)
 				{
-					SetKey((int)(ak_Reader[ms_KeyColumn]));
+					CleanUp();
 				}
-				catch (IndexOutOfRangeException)
-				{
-					throw new Exception("Primary key value missing");
-				}
-			}
-
-			mr_LastSelect = DateTime.UtcNow;
-
-			if (ab_Overwrite)
-			{
-				CleanUp();
 			}
 
 			return true;
@@ -292,42 +294,45 @@ namespace Dralevio.Data
 			{
 				return false;
 			}
-			for (int i = 0; i < ak_ReaderFields.Length; i++)
+			lock (this)
 			{
-				int j = ak_ReaderFields[i];
-				if (j != -1)
+				for (int i = 0; i < ak_ReaderFields.Length; i++)
+				{
+					int j = ak_ReaderFields[i];
+					if (j != -1)
+					{
+						try
+						{
+							if (ab_Overwrite || !mk_DirtyFields[j])
+							{
+								mk_Data[j] = ak_Reader[i];
+							}
+						}
+						catch (IndexOutOfRangeException)
+						{
+							// ignore field not existent in database
+						}
+					}
+				}
+
+				if (ms_KeyColumn != null)
 				{
 					try
 					{
-						if (ab_Overwrite || !mk_DirtyFields[j])
-						{
-							mk_Data[j] = ak_Reader[i];
-						}
+						SetKey((int)(ak_Reader[ms_KeyColumn]));
 					}
 					catch (IndexOutOfRangeException)
 					{
-						// ignore field not existent in database
+						throw new Exception("Primary key value missing");
 					}
 				}
-			}
 
-			if (ms_KeyColumn != null)
-			{
-				try
+				mr_LastSelect = DateTime.UtcNow;
+
+				if (ab_Overwrite)
 				{
-					SetKey((int)(ak_Reader[ms_KeyColumn]));
+					CleanUp();
 				}
-				catch (IndexOutOfRangeException)
-				{
-					throw new Exception("Primary key value missing");
-				}
-			}
-
-			mr_LastSelect = DateTime.UtcNow;
-
-			if (ab_Overwrite)
-			{
-				CleanUp();
 			}
 
 			return true;
@@ -518,6 +523,11 @@ namespace Dralevio.Data
 								}
 							}
 						}
+					}
+
+					if (fields.Length == 0)
+					{
+						return true;
 					}
 
 					StringBuilder SQLUpdate = new StringBuilder(26 + fields.Length + ms_KeyColumn.Length + mk_Schema.TableName.Length);

@@ -210,16 +210,19 @@ namespace Dralevio.Data
 		protected void Select(int ai_Idx, bool ab_Reload)
 		{
 			// On a cache miss, which is every call when the cache size is 0, this object is
-			// rebound to ai_Idx and cached. On a hit, this object's own storage stays bound to
-			// whatever row it had; only ab_Reload re-reads that storage.
+			// rebound to ai_Idx and cached. On a hit, this object shares the storage of the
+			// cached row object; only ab_Reload re-reads that storage.
 			k_TableSchema k_Schema = GetStorageSchema();
 
 			lock (k_Schema)
 			{
-				if (k_Schema.GetRecord(ai_Idx) == null)
+				IRowBase lk_Cached = k_Schema.GetRecord(ai_Idx);
+				if (lk_Cached == null)
 				{
 					// TrySelect treats a k_RecordNotFoundException raised by this call chain as
 					// "not found".
+					if (k_Schema.GetRecord(_Key) == this)
+						k_Schema.DeleteRecord(_Key);
 					mk_Storage = new k_DataRecord(ai_Idx, k_Schema, false);
 					// Added after the storage is replaced, so the cache key is the newly bound
 					// record's _Key.
@@ -227,6 +230,7 @@ namespace Dralevio.Data
 					return;
 				}
 
+				mk_Storage = ((k_RowBase<T>) lk_Cached).mk_Storage;
 				if (ab_Reload)
 					mk_Storage.Select(new int[] { });
 			}
