@@ -63,21 +63,21 @@ namespace Dralevio.Data
 		/// <returns>Sken tabele.</returns>
 		public static k_TableSchema GetSchema(string as_Table, Type enumFieldType)
 		{
-			// Reading Instance here guarantees the singleton exists before mk_Instance is used
-			// below.
-			lock (Instance.mk_Schemas)
+			// The instance is read once, so a Terminate on another thread cannot null it below.
+			k_SchemaCache lk_Instance = Instance;
+			lock (lk_Instance.mk_Schemas)
 			{
 				k_TableSchema k_Schema;
 
 				// Fast path: an already built schema is returned without entering RetrieveSchema.
-				if (mk_Instance.mk_Schemas.TryGetValue(as_Table,
+				if (lk_Instance.mk_Schemas.TryGetValue(as_Table,
 					out k_Schema))
 					return k_Schema;
 			}
 
 			// The lock is released before this call, and RetrieveSchema checks again because
 			// another thread may have built the schema in the meantime.
-			return mk_Instance.RetrieveSchema(as_Table, enumFieldType);
+			return lk_Instance.RetrieveSchema(as_Table, enumFieldType);
 		}
 
 		/// <summary>

@@ -35,7 +35,18 @@ namespace Dralevio.Data
 			// With false, the transaction starts right away; with true, the caller must call
 			// Begin.
 			if (!ab_ManualBegin)
-				Begin();
+			{
+				try
+				{
+					Begin();
+				}
+				catch
+				{
+					// The caller never gets this object to dispose, so the base connection is closed here.
+					Dispose();
+					throw;
+				}
+			}
 		}
 
 		/// <summary>

@@ -91,7 +91,15 @@ namespace Dralevio.Data
 				
 				mb_ForceRollback = false;
 				// Start a transaction
-				mk_Transaction = mk_Connection.BeginTransaction();
+				try
+				{
+					mk_Transaction = mk_Connection.BeginTransaction();
+				}
+				catch
+				{
+					CloseConnection();
+					throw;
+				}
 			}
 			// Increment the "nested level"
 			mi_NestingLevel++;
