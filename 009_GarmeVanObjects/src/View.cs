@@ -247,7 +247,11 @@ namespace GarmeVan.Objects
                 return -1;
 
             while (view.Parent != -1)
+            {
                 view = this.GetView(view.Parent);
+                if (view == null)
+                    return -1;
+            }
             return ((IWebView)view).ID;
         }
 
@@ -582,6 +586,8 @@ namespace GarmeVan.Objects
             this.gotFocusListeners.Clear();
             this.viewIsReadyListeners.Clear();
             this.closedListeners.Clear();
+            this.activatedListeners.Clear();
+            this.deactivatedListeners.Clear();
         }
 
         public string getName(int viewId)

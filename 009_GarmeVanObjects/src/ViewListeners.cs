@@ -120,19 +120,21 @@ namespace GarmeVan.Objects
 
         public void Call(int viewId, Action<int, int> callAction)
         {
-            Dictionary<int, Callbacks> currentListenersCallbacks;
+            var currentCallbackIds = new List<int>();
             lock (this.syncRoot)
             {
-                currentListenersCallbacks = new Dictionary<int, Callbacks>(this.viewIDToListeners);
+                if (this.viewIDToListeners.ContainsKey(viewId))
+                    this.viewIDToListeners[viewId].Call(viewId, (id, callbackId) => currentCallbackIds.Add(callbackId));
             }
 
-            if (currentListenersCallbacks.ContainsKey(viewId))
-                currentListenersCallbacks[viewId].Call(viewId, callAction);
+            currentCallbackIds.ForEach(callbackId => callAction(viewId, callbackId));
         }
         internal void Clear()
         {
             lock(this.syncRoot)
             {
+                foreach (var listeners in this.viewIDToListeners.Values)
+                    listeners.Clear();
                 this.viewIDToListeners.Clear();
             }
         }

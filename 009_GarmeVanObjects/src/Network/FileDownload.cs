@@ -161,8 +161,8 @@ namespace GarmeVan.Objects.Network
             return new Download
             {
                 id = download.Id,
-                lengthBytes = (int) download.TotalBytes,
-                downloadedBytes = (int) download.ReceivedBytes,
+                lengthBytes = download.TotalBytes,
+                downloadedBytes = download.ReceivedBytes,
                 status = download.Status,
                 url = download.Url,
                 destinationPath = download.Destination,

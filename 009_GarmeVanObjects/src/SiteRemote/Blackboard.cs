@@ -37,7 +37,13 @@ namespace GarmeVan.Objects.SiteRemote
             }
             else
             {
-                var value = JsonConvert.DeserializeObject(jsonValue, Type.GetType(valueType));
+                // only the plain values (and arrays of them) that the blackboard stores by type
+                var type = Type.GetType(valueType);
+                var elementType = type != null && type.IsArray ? type.GetElementType() : type;
+                if (elementType == null || !(elementType.IsPrimitive || elementType == typeof(string) || elementType == typeof(decimal)
+                    || elementType == typeof(DateTime) || elementType == typeof(Guid) || elementType == typeof(TimeSpan)))
+                    throw new ArgumentException("Not a blackboard value type: " + valueType);
+                var value = JsonConvert.DeserializeObject(jsonValue, type);
 
                 set(key, value);
             }

@@ -49,13 +49,13 @@ namespace GarmeVan.Objects.System
                 // ======================
 
                 case "garmevanstartscreencontentfolder":
-                    return (Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\DRALEVIO\\GarmeVan", "StartScreenContentDir", "") as string).Replace("\\", "/");
+                    return (Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\DRALEVIO\\GarmeVan", "StartScreenContentDir", "") as string ?? "").Replace("\\", "/");
 
                 case "garmevancontentfolder":
-                    return (Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\DRALEVIO\\GarmeVan", "ContentDir", "") as string).Replace("\\", "/");
+                    return (Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\DRALEVIO\\GarmeVan", "ContentDir", "") as string ?? "").Replace("\\", "/");
 
                 case "garmevanpath":
-                    return (Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\DRALEVIO\\GarmeVan", "InstallDir", "") as string).TrimEnd('\\');
+                    return (Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\DRALEVIO\\GarmeVan", "InstallDir", "") as string ?? "").TrimEnd('\\');
 
                 // ======================
                 // SiteRemote data

@@ -99,6 +99,8 @@ namespace GarmeVan.Tests.ObjectModel
             Call("system.siteRemote.blackboard.set", "[\"t.b\",\"x\"]");
             Call("system.siteRemote.blackboard.remove", "[\"t.b\"]");
             Assert.Equal("[{\"Key\":\"t.a\",\"key\":\"t.a\",\"Value\":1,\"value\":1}]", Call("system.siteRemote.blackboard.getAll", "[\"t.\"]")["result"].ToString(Formatting.None));
+            // a value type the blackboard does not store is refused, not built from the script's JSON
+            Assert.Equal(JTokenType.Object, Call("system.siteRemote.blackboard.set", "[\"u.c\",\"\\\"http://a/\\\"\",\"System.Uri\"]")["error"].Type);
             Call("system.windows.skLegacy.languageManager.setCurrentLanguage", "[\"de\"]");
             Assert.Equal("de", (string)Call("system.windows.skLegacy.languageManager.getCurrentLanguage", "[]")["result"]);
             var next = (int)Call("system.uniqueID.next", "[]")["result"];

@@ -91,7 +91,10 @@ namespace GarmeVan.Tests.WebView
                   ]).then(function () { return web('navigate', [id, '$DIR/child.html', true]); })
                     .then(function () { return new Promise(function (r) { setTimeout(r, 1000); }); })
                     .then(function () { return Promise.all([web('getUrl', [id]), web('getPageTitle', [id]), web('getZoom', [id])]); })
-                    .then(function (v) { console.log('props ' + JSON.stringify(v)); return web('print', [id, 'job1']); });
+                    .then(function (v) { console.log('props ' + JSON.stringify(v)); return web('print', [id, 'job1']); })
+                    .then(function () { return _garmeVan.call('system.view.setPosition', [id, -8, -8, false]); }) // a maximized window's corner
+                    .then(function () { return Promise.all([web('getScreenNumber', [id]), web('getIsMainScreen', [id])]); })
+                    .then(function (v) { console.log('screen ' + JSON.stringify(v)); });
                 });");
             pages["child.html"] = "<html><head><title>Child</title></head><body><script>print(); open('popup.html', 'p', 'width=300,height=200');</script></body></html>";
             pages["popup.html"] = "<html><head><title>Popup</title></head><body><script>console.log('popup loaded');</script></body></html>";
@@ -103,6 +106,7 @@ namespace GarmeVan.Tests.WebView
                 app.WaitFor("page: popup loaded");
                 app.WaitFor("page: props [\"" + new System.Uri(app.Dir).AbsoluteUri + "/child.html\",\"Child\",1.5]");
                 app.WaitFor("page: print job1 false");
+                app.WaitFor("page: screen [-1,false]");
                 Assert.Equal(0, app.Quit());
             }
         }

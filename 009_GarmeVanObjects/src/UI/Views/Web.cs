@@ -211,6 +211,7 @@ public class Web : IWeb, IDisposable {
 	private int create(string name, bool privateBrowsing, bool isClosable, string browserEngine, int left, int top, int width, int height,
 					   bool logNavigation, string url, bool allowRendering, bool isVisible, int ownerViewId) {
 		var container = GetContainer(ownerViewId);
+		if (container == null) return -1;
 		IObjectModelWebView createdWebView = null;
 		var webViewFactory = container.Resolve<IObjectModelWebViewFactory>();
 		var createParams = new WebViewCreationParams {
@@ -417,7 +418,7 @@ public class Web : IWeb, IDisposable {
 		if (webView == null) return -1;
 
 		var point = new Point(webView.Left, webView.Top);
-		return getScreenFromPoint(point).Item1;
+		return getScreenFromPoint(point)?.Item1 ?? -1;
 	}
 
 	public bool getIsMainScreen(int webViewId) {
@@ -425,7 +426,7 @@ public class Web : IWeb, IDisposable {
 		if (webView == null) return false;
 
 		var point = new Point(webView.Left, webView.Top);
-		return getScreenFromPoint(point).Item2.Primary;
+		return getScreenFromPoint(point)?.Item2.Primary ?? false;
 	}
 
 	private Tuple<int, Screen> getScreenFromPoint(Point point) {
@@ -620,6 +621,8 @@ public class Web : IWeb, IDisposable {
 		this.loadingStateChangeListeners.Clear();
 		this.fullscreenChangedListener.Clear();
 		this.popupCreatedListener.Clear();
+		this.printRequestListener.Clear();
+		this.addressChangedListeners.Clear();
 	}
 
 	public void search(int viewId, string searchTerm, bool matchCase, bool forward) {

@@ -5,8 +5,8 @@ namespace GarmeVan.Objects.Contracts.Network
     public class Download
     {
         public int id;
-        public int lengthBytes;
-        public int downloadedBytes;
+        public long lengthBytes;
+        public long downloadedBytes;
         public DownloadStatus status;
         public string url;
         public string destinationPath;
