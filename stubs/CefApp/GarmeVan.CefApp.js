@@ -381,10 +381,10 @@ async function copyImage(src) {
     await request(null, 'copyImageToClipboard', [file], 5000);
 }
 
-// Leaving a page dismisses its open JavaScript and quota dialogs.
+// Leaving a page dismisses its open JavaScript, quota, certificate and credential dialogs.
 function dismissDialogs(view) {
     for (const id in pending) {
-        if (pending[id].view === view && /^(displayDialog|requestQuota)$/.test(pending[id].method)) event(view, 'cancelRequest', id);
+        if (pending[id].view === view && /^(displayDialog|requestQuota|certificateError|requestAuthCredentials)$/.test(pending[id].method)) event(view, 'cancelRequest', id);
     }
 }
 

@@ -356,11 +356,18 @@ namespace GarmeVan.Tests.WebView
                                      " (q, s) => s.end('<title>Tls</title><script>console.log(1 + 1)</script>')).listen(" + port + ", '127.0.0.1')\"", dir);
             try
             {
-                using (var app = new WebViewAppProcess(Page("")))
+                var pages = Page("");
+                pages["other.html"] = "<html><head><title>Other</title></head><body><script>console.log('other loaded');</script></body></html>";
+                using (var app = new WebViewAppProcess(pages))
                 {
                     app.Send("8A491A49C:navigate https://127.0.0.1:" + port + "/");
                     WebViewAppProcess.Type("Certificate error", "\t "); // to "Continue anyway", press it
                     app.WaitFor("page: 2");
+                    // leaving the page while it asks again dismisses the question (cancelRequest)
+                    app.Send("8A491A49C:navigate https://127.0.0.1:" + port + "/");
+                    WebViewAppProcess.Type("Certificate error", "");
+                    app.Send("8A491A49C:navigate " + new System.Uri(app.Dir).AbsoluteUri + "/other.html");
+                    app.WaitFor("page: other loaded");
                     Assert.Equal(0, app.Quit());
                 }
                 using (var app = new WebViewAppProcess(Page(""), (config, _) => config["system"]["ignoreCertificateErrors"] = true))

@@ -67,9 +67,9 @@ namespace GarmeVan.WebView.Messages.View {
 			public void Cancel() {
 				lock(this) {
 					RequestHasBeenCanceled = true;
-					if(Dialog.IsDisposed)
+					if(Dialog == null || Dialog.IsDisposed)
 						return;
-					Dialog.Invoke(new Action(() => {
+					Dialog.BeginInvoke(new Action(() => {
 						Dialog.Close();
 					}));
 				}
