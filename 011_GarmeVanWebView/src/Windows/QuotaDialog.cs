@@ -12,7 +12,7 @@ namespace GarmeVan.WebView.Windows
 {
     public class QuotaDialog : BaseDialog
     {
-        public QuotaDialog(IStringTable stringTable, string origin, int newSize)
+        public QuotaDialog(IStringTable stringTable, string origin, long newSize)
         {
             InitializeComponent();
 

@@ -150,7 +150,7 @@ namespace GarmeVan.Tests.WebView
                 alert('hello').then(function () { console.log('alert done'); return confirm('sure?'); })
                   .then(function (r) { console.log('confirm ' + r); return prompt('name?', 'abc'); })
                   .then(function (r) { console.log('prompt ' + r);
-                    navigator.webkitPersistentStorage.requestQuota(1536, function (b) { console.log('quota granted ' + b);
+                    navigator.webkitPersistentStorage.requestQuota(5368709120, function (b) { console.log('quota granted ' + b);
                       alert('leave?').then(function () { console.log('alert dismissed'); });
                     });
                   });");
@@ -164,7 +164,7 @@ namespace GarmeVan.Tests.WebView
                 WebViewAppProcess.Type("Input for", "\n");
                 app.WaitFor("page: prompt abc");
                 WebViewAppProcess.Type("Storage request", "\n");
-                app.WaitFor("page: quota granted 1536");
+                app.WaitFor("page: quota granted 5368709120");
                 // leaving the page dismisses its open dialog (cancelRequest)
                 WebViewAppProcess.Type("Message from", "");
                 app.Send("8A491A49C:navigate " + new System.Uri(app.Dir).AbsoluteUri + "/other.html");

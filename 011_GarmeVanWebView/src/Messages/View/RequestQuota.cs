@@ -21,7 +21,7 @@ namespace GarmeVan.WebView.Messages.View {
 
 		public override void Perform(string messageId, JArray args) {
 			string origin = WebUtility.UrlDecode((string)args[0]);
-			int newQuota = (int)args[1];
+			long newQuota = (long)args[1];
 			QuotaDialog quotaDialog = new QuotaDialog(stringTable, origin, newQuota);
 			bool isClosed = false;
 			object syncRoot = new object();
@@ -45,7 +45,7 @@ namespace GarmeVan.WebView.Messages.View {
 					if(isClosed)
 						return;
 					isClosed = true;
-					quotaDialog.Invoke(new Action(() => {
+					quotaDialog.BeginInvoke(new Action(() => {
 						if(quotaDialog.Visible) quotaDialog.Close();
 					}));
 				}
