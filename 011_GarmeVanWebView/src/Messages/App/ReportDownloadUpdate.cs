@@ -14,8 +14,8 @@ namespace GarmeVan.WebView.Messages.App
 
       public override void Perform(string messageId, JArray args) {
          int id = (int)args[0];
-         int receivedBytes = (int)args[1];
-         int totalBytes = (int)args[2];
+         long receivedBytes = (long)args[1];
+         long totalBytes = (long)args[2];
          DownloadStatus status = (DownloadStatus)(int)args[3];
          var download = this.downloadManager.GetDownload(id);
 

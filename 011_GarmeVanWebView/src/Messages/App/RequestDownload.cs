@@ -24,7 +24,7 @@ namespace GarmeVan.WebView.Messages.App
          int id = (int)args[0];
          string url = WebUtility.UrlDecode((string)args[1]);
          string mimeType = (string)args[2];
-         int totalBytes = (int)args[3];
+         long totalBytes = (long)args[3];
          String suggestedName = (string)args[4];
          bool copyLocationRequest = (bool)args[5];
          bool shouldCancel = !copyLocationRequest && !this.CheckDownloadAllowance(url, mimeType, totalBytes);
@@ -46,7 +46,7 @@ namespace GarmeVan.WebView.Messages.App
          this.SendResponse(messageId, response);
       }
 
-      private bool CheckDownloadAllowance(string url, string mimeType, int totalBytes) {
+      private bool CheckDownloadAllowance(string url, string mimeType, long totalBytes) {
          var properties = new JObject();
          properties["url"] = url;
          properties["size"] = totalBytes;
