@@ -64,7 +64,7 @@ namespace GarmeVan.WebView
 					return true;
 
 				startIndex = nextStartIndex;
-				wasPreviousWildcard = searchTerm.IsWildcard;
+				wasPreviousWildcard = searchTerm.IsWildcard || wasPreviousWildcard && searchTerm.IsSingleWildcard;
 			}
 
 			if (!wasPreviousWildcard)

@@ -10,6 +10,7 @@ namespace GarmeVan.Tests.WebView
         public void UrlFiltersMatchTheWholeUrlWithWildcardsIgnoringCase()
         {
             Assert.True(new TextScanner("*.com").IsMatch("www.com.example.com"));
+            Assert.True(new TextScanner("*?.example.com").IsMatch("www.example.com"));
             Assert.True(new TextScanner("https://*.example.com/*").IsMatch("HTTPS://www.Example.com/a.example.com/b"));
             Assert.True(new TextScanner("http://host/page?.html").IsMatch("http://host/page1.html"));
             Assert.False(new TextScanner("http://host/page?.html").IsMatch("http://host/page.html"));
