@@ -115,7 +115,8 @@ namespace GarmeVan.WebView.Messages.View
             }
          }
 
-         if (pendingRequestEmptyAfterRemoval) {
+         // a dialog not shown yet closes itself when it is shown (ThreadProc)
+         if (pendingRequestEmptyAfterRemoval && pendingRequest.AuthDialog != null && pendingRequest.AuthDialog.IsHandleCreated) {
             lock (pendingRequest.AuthDialog) {
                pendingRequest.AuthDialog.Invoke(new Action(() => {
                   if (pendingRequest.AuthDialog.Visible) {
@@ -157,11 +158,10 @@ namespace GarmeVan.WebView.Messages.View
                      response["username"] = authDialog.Username;
                      response["password"] = authDialog.Password;
                      response["shouldCancel"] = false;
+                     authData.SetCredentials(authDialog.Username, authDialog.Password);
                   } else {
                      response["shouldCancel"] = true;
                   }
-
-                  authData.SetCredentials(authDialog.Username, authDialog.Password);
 
                   foreach (var messageId in pendingRequest.PendingMessageIds) {
                      this.SendResponse(messageId, response);
@@ -172,6 +172,9 @@ namespace GarmeVan.WebView.Messages.View
             Application.ExitThread();
          };
 
+         authDialog.Shown += (object s, EventArgs e) => {
+            if (pendingRequest.PendingMessageIds.Count == 0) authDialog.Close();
+         };
          authDialog.ShowAsChild(webView.WindowHandle, parentCenter: true);
       }
    }
