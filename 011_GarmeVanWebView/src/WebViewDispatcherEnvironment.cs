@@ -39,7 +39,7 @@ namespace GarmeVan.WebView
 
 		void ChildProcess_Exited(object sender, EventArgs e)
 		{
-			dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => frame.Continue = false));
+			Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => frame.Continue = false));
 		}
 
 		private void thread_DoWork()
@@ -53,7 +53,7 @@ namespace GarmeVan.WebView
 
 		public void Dispose()
 		{
-			dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => frame.Continue = false));
+			Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => frame.Continue = false));
 		}
 	}
 }

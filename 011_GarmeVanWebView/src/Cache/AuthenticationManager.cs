@@ -15,8 +15,15 @@ namespace GarmeVan.WebView.Cache
       }
 
       public void DeleteAllEntries() {
-         int count = this.originToAuthData.Count;
-         this.originToAuthData.Clear();
+         int count;
+         lock (syncRoot) {
+            count = this.originToAuthData.Count;
+            foreach (var authData in this.originToAuthData.Values) {
+               authData.id = -1;
+               authData.usernameEncrypted = authData.passwordEncrypted = string.Empty;
+            }
+            this.originToAuthData.Clear();
+         }
          logger.Log(LogType.Console, LogLevel.Information, "GarmeVanNG", string.Format("{0} authentication entries successfully deleted.", count));
       }
 

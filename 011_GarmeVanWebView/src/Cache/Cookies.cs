@@ -21,10 +21,10 @@ namespace GarmeVan.WebView.Cache
             if (File.Exists(this.cookiesPath + "-journal")) {
                File.Delete(this.cookiesPath + "-journal");
             }
+            this.logger.Log(LogType.Console, LogLevel.Information, "GarmeVanNG", "Cookies successfully deleted.");
          } catch (IOException) {
             /* process is locking this file */
          }
-         this.logger.Log(LogType.Console, LogLevel.Information, "GarmeVanNG", "Cookies successfully deleted.");
       }
    }
 }

@@ -47,9 +47,11 @@ namespace GarmeVan.WebView.Cache
         {
             var origin = ChromiumNameMangling.GetMangledOrigin(entry);
 
-            var command = new SQLiteCommand(String.Format("DELETE FROM Databases WHERE origin = @origin;"), connection);
-            command.Parameters.Add(new SQLiteParameter("@origin", origin));
-            command.ExecuteNonQuery();
+            using (var command = new SQLiteCommand(String.Format("DELETE FROM Databases WHERE origin = @origin;"), connection))
+            {
+                command.Parameters.Add(new SQLiteParameter("@origin", origin));
+                command.ExecuteNonQuery();
+            }
 
             var dataBaseOriginPath = Path.Combine(this.databasesPath, origin);
             int deletedUri = 0;

@@ -44,18 +44,14 @@ namespace GarmeVan.WebView.Messages
             System.Action action;
             lock (registeredCancelableRequests)
             {
-                registeredCancelableRequests.TryGetValue(requestId, out action);
+                if (registeredCancelableRequests.TryGetValue(requestId, out action))
+                    registeredCancelableRequests.Remove(requestId);
             }
 
             // The action is invoked outside the lock and after removal, so a second cancel for the
             // same id finds nothing. An unknown id is ignored but still gets a reply.
             if (action != null)
             {
-                lock (registeredCancelableRequests)
-                {
-                    registeredCancelableRequests.Remove(requestId);
-                }
-
                 action();
             }
 

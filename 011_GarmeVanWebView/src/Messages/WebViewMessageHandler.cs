@@ -34,6 +34,7 @@ namespace GarmeVan.WebView.Messages
         ChromiumWebView webView;
         IProcessStarter cefProcess;
         bool hasWebId;
+        Action<string> lineEmitted;
 
         public WebViewMessageHandler(
             IUnityContainer container, ChromiumWebView webView, IProcessStarter cefProcess, WebViewDispatcherEnvironment webViewDispatcherEnvironment)
@@ -72,7 +73,7 @@ namespace GarmeVan.WebView.Messages
             // The subscribed handler blocks until the startup event is set, then hands each line
             // to the thread pool. Lines are therefore handled concurrently and not necessarily in
             // the order they were emitted.
-            cefProcess.StandardOutLineEmitted += message =>
+            cefProcess.StandardOutLineEmitted += lineEmitted = message =>
                 {
                     webViewDispatcherEnvironment.StartupEvent.WaitOne();
                     Task.Run(() => HandleIncomingRPCMessage(message));
@@ -213,6 +214,7 @@ namespace GarmeVan.WebView.Messages
 
         public void Dispose()
         {
+            cefProcess.StandardOutLineEmitted -= lineEmitted;
             this.ViewCommands.Dispose();
         }
     }
