@@ -192,21 +192,28 @@ namespace Dralevio.JsonRPC
 				var setMethod = propertyInfo.GetSetMethod();
 				if (setMethod != null)
 				{
-					var prop = typeBuilder.DefineField(
-						"_" + propertyName,
-						propertyType,
-						FieldAttributes.Private);
-
 					methods.Remove(setMethod);
 
 					var setMethodBuilder = typeBuilder	.DefineMethod(setMethod.Name,
 						MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Virtual,
 						typeof(void), new Type[] { propertyInfo.PropertyType });
 
+					// the value is passed on like a method's parameter
 					var setMethodGen = setMethodBuilder.GetILGenerator();
 					setMethodGen.Emit(OpCodes.Ldarg_0);
+					setMethodGen.Emit(OpCodes.Ldtoken, setMethod);
+					setMethodGen.Emit(OpCodes.Call, typeof(MethodBase).GetMethod("GetMethodFromHandle", new Type[] { typeof(RuntimeMethodHandle) }));
+					setMethodGen.Emit(OpCodes.Castclass, typeof(MethodInfo));
+					setMethodGen.Emit(OpCodes.Ldc_I4_1);
+					setMethodGen.Emit(OpCodes.Newarr, typeof(object));
+					setMethodGen.Emit(OpCodes.Dup);
+					setMethodGen.Emit(OpCodes.Ldc_I4_0);
 					setMethodGen.Emit(OpCodes.Ldarg_1);
-					setMethodGen.Emit(OpCodes.Stfld, prop);
+					if (propertyType.IsValueType)
+						setMethodGen.Emit(OpCodes.Box, propertyType);
+					setMethodGen.Emit(OpCodes.Stelem_Ref);
+					setMethodGen.Emit(OpCodes.Call, typeof(RPCProxy).GetMethod("InvokeMethod"));
+					setMethodGen.Emit(OpCodes.Pop);
 					setMethodGen.Emit(OpCodes.Ret);
 
 					typeBuilder.DefineMethodOverride(setMethodBuilder, setMethod);
@@ -218,7 +225,7 @@ namespace Dralevio.JsonRPC
 		List<PropertyInfo> properties,
 		Type interfaceType)
 		{
-			properties.AddRange(interfaceType.GetProperties());
+			properties.AddRange(interfaceType.GetProperties().Except(properties));
 			var inheritedTypes = interfaceType.GetInterfaces();
 			foreach (var inherited in inheritedTypes)
 			{
@@ -230,7 +237,7 @@ namespace Dralevio.JsonRPC
 		List<MethodInfo> methods,
 		Type interfaceType)
 		{
-			methods.AddRange(interfaceType.GetMethods());
+			methods.AddRange(interfaceType.GetMethods().Except(methods));
 			var inheritedTypes = interfaceType.GetInterfaces();
 			foreach (var inherited in inheritedTypes)
 			{

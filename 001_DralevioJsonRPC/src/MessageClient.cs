@@ -96,7 +96,8 @@ namespace Dralevio.JsonRPC
 				}
 				catch
 				{
-					return;
+					// the caller of a synchronous connect gets the failure
+					throw;
 				}
 
 				// connection has been established, create new event arguments for receiving
@@ -221,10 +222,7 @@ namespace Dralevio.JsonRPC
 				}
 				finally
 				{
-					if (s.Connected)
-					{
-						s.Close();
-					}
+					s.Close();
 				}
 			}
 
@@ -269,7 +267,7 @@ namespace Dralevio.JsonRPC
 		/// <param name="args">The event information.</param>
 		private void Receive(SocketAsyncEventArgs args)
 		{
-			if (isConnected)
+			while (isConnected)
 			{
 				// check if all bytes have been transferred
 				if (args.BytesTransferred == 0)
@@ -305,9 +303,11 @@ namespace Dralevio.JsonRPC
 				eventArgs.Completed += OnReceive;
 
 				// activate receiving
-				if (!socket.ReceiveAsync(eventArgs))
-					// the complete event fire synchronously
-					Receive(eventArgs);
+				if (socket.ReceiveAsync(eventArgs))
+					return;
+
+				// the complete event fire synchronously: the loop takes its data
+				args = eventArgs;
 			}
 		}
 		#endregion
@@ -326,9 +326,8 @@ namespace Dralevio.JsonRPC
 		/// </summary>
 		public void Dispose()
 		{
-			if (socket.Connected)
-				// disposes of the socket
-				socket.Close();
+			// disposes of the socket
+			socket.Close();
 
 		}
 		#endregion

@@ -339,6 +339,7 @@ namespace Dralevio.JsonRPC
 				if (!acceptClient)
 				{
 					clientSocket.Dispose();
+					StartAccept();
 					return;
 				}
 
@@ -378,6 +379,9 @@ namespace Dralevio.JsonRPC
 				// generate event if anyone is registered
 				FireClientConnected(cliendId);
 			}
+			else if (e.SocketError != SocketError.OperationAborted)
+				// the accept failed (not by Dispose), wait for new connections
+				StartAccept();
 		}
 
 		/// <summary>
@@ -437,8 +441,8 @@ namespace Dralevio.JsonRPC
 
 			// activate receiving returns true if the io operation has been started and the complete is fired later
 			if (!clientSocket.ReceiveAsync(recieveEventArgs))
-				// the complete event fired syncronously
-				ProcessReceive(recieveEventArgs);
+				// the complete event fired syncronously; handled on the pool so that the stack does not grow with each chunk
+				ThreadPool.QueueUserWorkItem(state => ProcessReceive(recieveEventArgs));
 		}
 
 		/// <summary>
@@ -465,6 +469,12 @@ namespace Dralevio.JsonRPC
 
 				// set the socket to null so we can test
 				socket = null;
+
+				// and closes the clients' sockets, ending their receiving
+				foreach (var clientSocket in connectedClients.Values)
+					clientSocket.Dispose();
+				connectedClients.Clear();
+				decoders.Clear();
 			}
 		}
 		#endregion

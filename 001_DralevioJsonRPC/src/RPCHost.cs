@@ -198,10 +198,12 @@ namespace Dralevio.JsonRPC
 						if (!EventLog.SourceExists(eventSource))
 							EventLog.CreateEventSource(eventSource, eventSource);
 
-						EventLog log = new EventLog();
-						log.Source = eventSource;
-						string msg = completedMessage + ": " + string.Join(", ", allReceivedMessages) + '\n' + '\n' + e.StackTrace + '\n' + '\n' + e.Message;
-						log.WriteEntry(msg, EventLogEntryType.Error);
+						using (EventLog log = new EventLog())
+						{
+							log.Source = eventSource;
+							string msg = completedMessage + ": " + string.Join(", ", allReceivedMessages) + '\n' + '\n' + e.StackTrace + '\n' + '\n' + e.Message;
+							log.WriteEntry(msg, EventLogEntryType.Error);
+						}
 					}
 
 					catch
@@ -345,7 +347,17 @@ namespace Dralevio.JsonRPC
 					pendingResponses.Remove(response.Id);
 				}
 				// deserialize full message
-				var deserializedResponse = (Response)JsonConvert.DeserializeObject(message, pendingResponse.GetType(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+				Response deserializedResponse;
+				try
+				{
+					deserializedResponse = (Response)JsonConvert.DeserializeObject(message, pendingResponse.GetType(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+				}
+				catch (Exception e)
+				{
+					// the message does not read as the expected response: the caller gets the error
+					deserializedResponse = (Response)Activator.CreateInstance(pendingResponse.GetType());
+					deserializedResponse.Error = new Error(e);
+				}
 
 				// assign values to the pending response so the caller, who is waiting for the response can receive it
 				pendingResponse.Error = deserializedResponse.Error;

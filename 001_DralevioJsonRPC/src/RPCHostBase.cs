@@ -479,7 +479,7 @@ namespace Dralevio.JsonRPC
 
 		internal string GenerateId()
 		{
-			return useGuidsAsId ? Guid.NewGuid().ToString() : (requestId++).ToString();
+			return useGuidsAsId ? Guid.NewGuid().ToString() : (System.Threading.Interlocked.Increment(ref requestId) - 1).ToString();
 		}
 
 		protected class InterfaceInfo

@@ -37,7 +37,7 @@ namespace Dralevio.JsonRPC
 
 			var request = new Request(Host.GenerateId(), interfaceName, methodName, args);
 
-			if (methodInfo.ReturnType != typeof(void) && !methodInfo.ReturnType.IsSubclassOf(typeof(Response)))
+			if (methodInfo.ReturnType != typeof(void) && !typeof(Response).IsAssignableFrom(methodInfo.ReturnType))
 			{
 				// We are making a blocking call. Block until a timeout or the response has been obtained
 				Response underlyingResponse = null;

@@ -32,6 +32,11 @@ namespace GarmeVan.Tests.JsonRPC
         public void Note(string text) => Noted = text;
     }
 
+    public interface ICounterBase { int Count { get; set; } int Add(int a, int b); }
+    public interface ICounterMid : ICounterBase { }
+    [RPCInterface("test.counter")] public interface ICounter : ICounterMid { }
+    public class Counter : ICounter { public int Count { get; set; } public int Add(int a, int b) => a + b; }
+
     public class JsonRpcTests
     {
         private static JObject Call(LocalRPCHost host, string method, string args)
@@ -107,6 +112,15 @@ namespace GarmeVan.Tests.JsonRPC
             Assert.Contains("boom", Assert.Throws<InvalidOperationException>(() => proxy.Fail("boom")).Message);
             proxy.Note("x");
             Assert.Equal("x", calc.Noted);
+
+            // an interface two levels down: inherited members once each, the property set on the target
+            var counter = new Counter();
+            host.RegisterInterface<ICounter>(counter);
+            var counterProxy = host.GetProxy<ICounter>();
+            Assert.Equal(5, counterProxy.Add(2, 3));
+            counterProxy.Count = 4;
+            Assert.Equal(4, counter.Count);
+            Assert.Equal(4, counterProxy.Count);
         }
 
         [Fact]
@@ -163,10 +177,40 @@ namespace GarmeVan.Tests.JsonRPC
 
                 var missing = clientHost.Invoke<int, ICalc>("Discount", 10);
                 var stamp = clientHost.Invoke<DateTime, ICalc>("Stamp", 1);
-                Assert.True(SpinWait.SpinUntil(() => missing.IsCompleted && stamp.IsCompleted, 5000));
+                var echo = clientHost.Invoke<int, ICalc>("Echo", "abc");
+                Assert.True(SpinWait.SpinUntil(() => missing.IsCompleted && stamp.IsCompleted && echo.IsCompleted, 5000));
                 Assert.Equal(JsonRPCErrorId.MethodOrInterfaceNotFound, missing.Error.ErrorId);
                 Assert.Equal(JsonRPCErrorId.MethodOrInterfaceNotFound, stamp.Error.ErrorId);
+                // a reply that does not read as the caller's type completes the call with an error
+                Assert.NotNull(echo.Error);
             }
+        }
+
+        [Fact]
+        public void ServerAcceptsAfterARejectAndDisposeClosesItsClients()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var server = new MessageServer(port);
+            int connecting = 0, connected = 0;
+            server.OnClientConnecting += (object s, Socket c, ref bool accept) => accept = ++connecting > 1;
+            server.OnClientConnected += (s, id) => connected++;
+            using (new MessageClient("127.0.0.1", port, true))
+                Assert.True(SpinWait.SpinUntil(() => connecting == 1, 5000));
+            var client = new MessageClient("127.0.0.1", port, true);
+            Assert.True(SpinWait.SpinUntil(() => connected == 1, 5000));
+
+            bool disconnected = false;
+            client.OnDisconnected += (s, byError) => disconnected = true;
+            server.Dispose();
+            Assert.True(SpinWait.SpinUntil(() => disconnected, 5000));
+            client.Dispose();
+
+            // a synchronous connect that is refused fails
+            Assert.Throws<SocketException>(() => new MessageClient("127.0.0.1", port, true));
         }
     }
 }
