@@ -33,9 +33,9 @@ namespace Dralevio.JsonRPC
 		private Dictionary<string, Response> pendingResponses = new Dictionary<string, Response>();
 
 		/// <summary>
-		/// Buffer of received data that has not yet formed a complete message.
+		/// Buffer of received data of each client (key is client id) that has not yet formed a complete message.
 		/// </summary>
-		string receivedDataBuffer = string.Empty;
+		Dictionary<int, string> receivedDataBuffers = new Dictionary<int, string>();
 		#endregion
 
 		#region instance constructor
@@ -162,6 +162,8 @@ namespace Dralevio.JsonRPC
 			lock (syncRoot)
 			{
 				List<string> allReceivedMessages = new List<string>(); 
+				string receivedDataBuffer;
+				receivedDataBuffers.TryGetValue(clientId, out receivedDataBuffer);
 
 				// we do not know if the whole message is transfered or not. we try to detect a complete JSON
 				// message and handle it as soon as the message is complete
@@ -187,6 +189,11 @@ namespace Dralevio.JsonRPC
 						// we handle the new message
 						HandleMessage(clientId, processedMessage);
 					}
+
+					if (receivedDataBuffer.Length > 0)
+						receivedDataBuffers[clientId] = receivedDataBuffer;
+					else
+						receivedDataBuffers.Remove(clientId);
 				}
 
 				catch (Exception e)

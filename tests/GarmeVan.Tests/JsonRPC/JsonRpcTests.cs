@@ -212,5 +212,33 @@ namespace GarmeVan.Tests.JsonRPC
             // a synchronous connect that is refused fails
             Assert.Throws<SocketException>(() => new MessageClient("127.0.0.1", port, true));
         }
+
+        [Fact]
+        public void ServerKeepsEachClientsPartOfAMessageApart()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var request = System.Text.Encoding.UTF8.GetBytes("{\"method\":\"test.calc.Add\",\"params\":[2,3],\"id\":\"1\"}");
+            using (var server = new MessageServer(port))
+            using (var a = new TcpClient("127.0.0.1", port))
+            using (var b = new TcpClient("127.0.0.1", port))
+            {
+                new RPCHost(server, false).RegisterInterface<ICalc>(new Calc());
+                a.GetStream().Write(request, 0, 20);
+                Thread.Sleep(300);
+                b.GetStream().Write(request, 0, request.Length);
+                Thread.Sleep(300);
+                a.GetStream().Write(request, 20, request.Length - 20);
+                foreach (var c in new[] { a, b })
+                {
+                    var reply = new byte[1000];
+                    c.ReceiveTimeout = 5000;
+                    Assert.Contains("\"result\":5", System.Text.Encoding.UTF8.GetString(reply, 0, c.GetStream().Read(reply, 0, reply.Length)));
+                }
+            }
+        }
     }
 }
