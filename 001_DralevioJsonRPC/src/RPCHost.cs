@@ -33,9 +33,9 @@ namespace Dralevio.JsonRPC
 		private Dictionary<string, Response> pendingResponses = new Dictionary<string, Response>();
 
 		/// <summary>
-		/// Buffer of received data that has not yet formed a complete message.
+		/// Buffer of received data of each client (key is client id) that has not yet formed a complete message.
 		/// </summary>
-		string receivedDataBuffer = string.Empty;
+		Dictionary<int, string> receivedDataBuffers = new Dictionary<int, string>();
 		#endregion
 
 		#region instance constructor
@@ -162,6 +162,8 @@ namespace Dralevio.JsonRPC
 			lock (syncRoot)
 			{
 				List<string> allReceivedMessages = new List<string>(); 
+				string receivedDataBuffer;
+				receivedDataBuffers.TryGetValue(clientId, out receivedDataBuffer);
 
 				// we do not know if the whole message is transfered or not. we try to detect a complete JSON
 				// message and handle it as soon as the message is complete
@@ -187,6 +189,11 @@ namespace Dralevio.JsonRPC
 						// we handle the new message
 						HandleMessage(clientId, processedMessage);
 					}
+
+					if (receivedDataBuffer.Length > 0)
+						receivedDataBuffers[clientId] = receivedDataBuffer;
+					else
+						receivedDataBuffers.Remove(clientId);
 				}
 
 				catch (Exception e)
@@ -198,10 +205,12 @@ namespace Dralevio.JsonRPC
 						if (!EventLog.SourceExists(eventSource))
 							EventLog.CreateEventSource(eventSource, eventSource);
 
-						EventLog log = new EventLog();
-						log.Source = eventSource;
-						string msg = completedMessage + ": " + string.Join(", ", allReceivedMessages) + '\n' + '\n' + e.StackTrace + '\n' + '\n' + e.Message;
-						log.WriteEntry(msg, EventLogEntryType.Error);
+						using (EventLog log = new EventLog())
+						{
+							log.Source = eventSource;
+							string msg = completedMessage + ": " + string.Join(", ", allReceivedMessages) + '\n' + '\n' + e.StackTrace + '\n' + '\n' + e.Message;
+							log.WriteEntry(msg, EventLogEntryType.Error);
+						}
 					}
 
 					catch
@@ -345,7 +354,17 @@ namespace Dralevio.JsonRPC
 					pendingResponses.Remove(response.Id);
 				}
 				// deserialize full message
-				var deserializedResponse = (Response)JsonConvert.DeserializeObject(message, pendingResponse.GetType(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+				Response deserializedResponse;
+				try
+				{
+					deserializedResponse = (Response)JsonConvert.DeserializeObject(message, pendingResponse.GetType(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+				}
+				catch (Exception e)
+				{
+					// the message does not read as the expected response: the caller gets the error
+					deserializedResponse = (Response)Activator.CreateInstance(pendingResponse.GetType());
+					deserializedResponse.Error = new Error(e);
+				}
 
 				// assign values to the pending response so the caller, who is waiting for the response can receive it
 				pendingResponse.Error = deserializedResponse.Error;
