@@ -39,6 +39,15 @@ namespace GarmeVan.Tests.JsonRPC
 
     public class JsonRpcTests
     {
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
         private static JObject Call(LocalRPCHost host, string method, string args)
         {
             var json = "{\"method\":\"" + method + "\",\"params\":[" + args + "],\"id\":7}";
@@ -126,10 +135,7 @@ namespace GarmeVan.Tests.JsonRPC
         [Fact]
         public void RemoteCallsAndBroadcastOverTcp()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort();
 
             var server = new MessageServer(port) { ReceiveBufferLength = 5 };
             int connecting = 0;
@@ -164,10 +170,7 @@ namespace GarmeVan.Tests.JsonRPC
         [Fact]
         public void RemoteErrorReplyReachesAValueTypedCall()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort();
 
             using (var server = new MessageServer(port))
             using (var client = new MessageClient("127.0.0.1", port, true))
@@ -189,10 +192,7 @@ namespace GarmeVan.Tests.JsonRPC
         [Fact]
         public void ServerAcceptsAfterARejectAndDisposeClosesItsClients()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort();
 
             var server = new MessageServer(port);
             int connecting = 0, connected = 0;
@@ -216,10 +216,7 @@ namespace GarmeVan.Tests.JsonRPC
         [Fact]
         public void ServerKeepsEachClientsPartOfAMessageApart()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort();
 
             var request = System.Text.Encoding.UTF8.GetBytes("{\"method\":\"test.calc.Add\",\"params\":[2,3],\"id\":\"1\"}");
             using (var server = new MessageServer(port))
