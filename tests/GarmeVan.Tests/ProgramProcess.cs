@@ -15,6 +15,16 @@ namespace GarmeVan.Tests
         private readonly List<string> lines = new List<string>();
         private Process process;
 
+        /// <summary>A TCP port on the loopback that is free right now.</summary>
+        public static int FreePort()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
         public ProgramProcess(string exe, string arguments, IDictionary<string, string> environment = null)
         {
             Start(exe, arguments, environment ?? new Dictionary<string, string>());

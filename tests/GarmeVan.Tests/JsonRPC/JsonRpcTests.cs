@@ -39,15 +39,6 @@ namespace GarmeVan.Tests.JsonRPC
 
     public class JsonRpcTests
     {
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         private static JObject Call(LocalRPCHost host, string method, string args)
         {
             var json = "{\"method\":\"" + method + "\",\"params\":[" + args + "],\"id\":7}";
@@ -135,7 +126,7 @@ namespace GarmeVan.Tests.JsonRPC
         [Fact]
         public void RemoteCallsAndBroadcastOverTcp()
         {
-            int port = FreePort();
+            int port = ProgramProcess.FreePort();
 
             var server = new MessageServer(port) { ReceiveBufferLength = 5 };
             int connecting = 0;
@@ -170,7 +161,7 @@ namespace GarmeVan.Tests.JsonRPC
         [Fact]
         public void RemoteErrorReplyReachesAValueTypedCall()
         {
-            int port = FreePort();
+            int port = ProgramProcess.FreePort();
 
             using (var server = new MessageServer(port))
             using (var client = new MessageClient("127.0.0.1", port, true))
@@ -192,7 +183,7 @@ namespace GarmeVan.Tests.JsonRPC
         [Fact]
         public void ServerAcceptsAfterARejectAndDisposeClosesItsClients()
         {
-            int port = FreePort();
+            int port = ProgramProcess.FreePort();
 
             var server = new MessageServer(port);
             int connecting = 0, connected = 0;
@@ -216,7 +207,7 @@ namespace GarmeVan.Tests.JsonRPC
         [Fact]
         public void ServerKeepsEachClientsPartOfAMessageApart()
         {
-            int port = FreePort();
+            int port = ProgramProcess.FreePort();
 
             var request = System.Text.Encoding.UTF8.GetBytes("{\"method\":\"test.calc.Add\",\"params\":[2,3],\"id\":\"1\"}");
             using (var server = new MessageServer(port))

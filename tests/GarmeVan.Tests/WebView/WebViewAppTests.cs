@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
@@ -237,7 +236,7 @@ namespace GarmeVan.Tests.WebView
         [Fact]
         public void AsksForCredentialsKeepsThemCipheredAndDownloadsAttachments()
         {
-            var port = FreePort();
+            var port = ProgramProcess.FreePort();
             var downloadName = "GarmeVan.Tests." + System.Guid.NewGuid().ToString("N") + ".bin";
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
@@ -352,7 +351,7 @@ namespace GarmeVan.Tests.WebView
         [Fact]
         public void AsksBeforeLoadingPagesWithCertificateErrors()
         {
-            var port = FreePort();
+            var port = ProgramProcess.FreePort();
             var dir = Path.Combine(Path.GetTempPath(), "GarmeVan.Tests.WebView", System.Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             Run("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 1 -subj /CN=localhost", dir).WaitForExit();
@@ -391,7 +390,7 @@ namespace GarmeVan.Tests.WebView
         [Fact]
         public void CancelsADownloadFromItsNewDownloadListener()
         {
-            var port = FreePort();
+            var port = ProgramProcess.FreePort();
             var server = Run("node", "-e \"require('http').createServer((q, s) => { s.setHeader('Content-Disposition', 'attachment; filename=GarmeVan.Tests.big.bin');" +
                                      " s.end(Buffer.alloc(8 << 20)); }).listen(" + port + ", '127.0.0.1')\"", Path.GetTempPath());
             try
@@ -416,14 +415,5 @@ namespace GarmeVan.Tests.WebView
 
         private static System.Diagnostics.Process Run(string file, string arguments, string directory) =>
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file, arguments) { WorkingDirectory = directory, UseShellExecute = false, RedirectStandardError = true });
-
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
     }
 }
