@@ -130,7 +130,7 @@ namespace GarmeVan.ContentServiceClient
             {
                 dynamic config = this.garmeVanLegacy.GarmeVanObject.Config.XMLDocument;
                 config.setProperty("SelectionNamespaces", "xmlns:config='urn:schemas-garmevan-com:configuration'");
-                return (string)((dynamic)config.selectSingleNode("//config:startup-app")).getAttribute("enabled");
+                return (string)config.selectSingleNode("//config:startup-app").getAttribute("enabled");
             }, null);
 
             if (String.IsNullOrEmpty(enable))
