@@ -53,12 +53,12 @@ namespace GarmeVan.Objects.Windows.SkLegacy
 
         public ICurrencyFormatter getCurrencyFormatter()
         {
-            var x = siteCash.CurrencyFormatter;
+            var currencyFormatter = siteCash.CurrencyFormatter;
 
-            if (x == null)
+            if (currencyFormatter == null)
                 return null;
 
-            return new CurrencyFormatter() { currencySymbol = x.CurrencySymbol, symPlacement = x.SymPlacement };
+            return new CurrencyFormatter() { currencySymbol = currencyFormatter.CurrencySymbol, symPlacement = currencyFormatter.SymPlacement };
         }
 
         public string format(float currency, bool includeSymbol)
