@@ -474,11 +474,11 @@ public class Web : IWeb, IDisposable {
 		return webView == null ? new string[0] : webView.UrlWhitelistFilters;
 	}
 
-	public void setUrlWhitelistFilters(int webViewId, string[] urlBlackListFilters) {
+	public void setUrlWhitelistFilters(int webViewId, string[] urlWhitelistFilters) {
 		var webView = (IWebView) viewManager.Get(webViewId);
 		if (webView == null) return;
 
-		webView.UrlWhitelistFilters = urlBlackListFilters;
+		webView.UrlWhitelistFilters = urlWhitelistFilters;
 	}
 
 	public string getInterfaceDefinition(int webViewId) {
