@@ -42,9 +42,8 @@ namespace GarmeVan.Objects
         public string Dispatch(string jsonRpcString)
         {
             var response = this.host.Invoke(jsonRpcString);
-            var responseString = this.host.ToJsonString(response);
 
-            return responseString;
+            return this.host.ToJsonString(response);
         }
     }
 }

@@ -127,8 +127,7 @@ namespace GarmeVan.Objects.System
                             return garmeVanLegacy.EvalOnCOMThread<string>(() => garmeVanLegacy.GarmeVanObject.ComputerGUID);
                         }
 
-                        Guid guid = Guid.Empty;
-                        return guid.ToString();
+                        return Guid.Empty.ToString();
                     }
 
                 case "runningaslimiteduser":
