@@ -23,13 +23,13 @@ namespace Dralevio.Data
 		protected k_DataRecord mk_Storage;
 
 		/// <summary>
-		/// Pribavi zapis odreÄ‘enog indeksa. Bacati exceptione.
+		/// Pribavi zapis određenog indeksa. Bacati exceptione.
 		/// </summary>
 		/// <typeparam name="TRecord">Tip zapisa.</typeparam>
 		/// <param name="ai_Idx">Indeks zapisa.</param>
 		/// <param name="tableName">Tabela.</param>
 		/// <param name="enumFieldType">Tip enumeratora za polja u zapisu tabele.</param>
-		/// <param name="reload">Da li da rekonstruiÅ¡emo zapis iako je keÅ¡iran.</param>
+		/// <param name="reload">Da li da rekonstruišemo zapis iako je keširan.</param>
 		/// <returns>PribavljeniI zapis.</returns>
 		protected static TRecord LoadThrow<TRecord>(int ai_Idx, string tableName,
 			Type enumFieldType, bool reload = false)
@@ -164,7 +164,7 @@ namespace Dralevio.Data
 		//---------------------------------------------------------------------
 
 		/// <summary>
-		/// KljuÄ koji jedinstveno identifikuje redove u tabeli.
+		/// Ključ koji jedinstveno identifikuje redove u tabeli.
 		/// </summary>
 		public object _Key
 		{
@@ -176,9 +176,9 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// Dohvata Å¡ema informacije o tabeli koje drÅ¾i objekat.
+		/// Dohvata šema informacije o tabeli koje drži objekat.
 		/// </summary>
-		/// <returns>Å ema informacije o tabeli koje drÅ¾i objekat.</returns>
+		/// <returns>Šema informacije o tabeli koje drži objekat.</returns>
 		public k_TableSchema GetStorageSchema()
 		{
 			return mk_Storage.Schema;
@@ -260,16 +260,16 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// Postavlja zadatu vrednost kao vrednost datog polja, i vraÄ‡a TRUE.
-		/// Ako je zadata vrednost ista kao vrednost polja na objektu, vraÄ‡a
+		/// Postavlja zadatu vrednost kao vrednost datog polja, i vraća TRUE.
+		/// Ako je zadata vrednost ista kao vrednost polja na objektu, vraća
 		/// FALSE i ne menja vrednost polja.
 		/// </summary>
 		/// <param name="ai_Field">
-		/// Polje Äija se vrednost treba postaviti.
+		/// Polje čija se vrednost treba postaviti.
 		/// </param>
 		/// <param name="ak_Value">Vrednost koja se postavlja.</param>
 		/// <returns>
-		/// TRUE - ako je zadata vrednost razliÄita od vrednosti data polja.
+		/// TRUE - ako je zadata vrednost različita od vrednosti data polja.
 		/// FALSE - ako je zadata vrednost ISTA kao vrednost datog polja.
 		/// </returns>
 		public bool CmpNSet(int ai_Field, object ak_Value)
@@ -280,14 +280,14 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// Postavlja zadatu vrednost kao vrednost datog polja, i vraÄ‡a TRUE.
-		/// Ako je zadata vrednost ista kao vrednost polja na objektu, vraÄ‡a
+		/// Postavlja zadatu vrednost kao vrednost datog polja, i vraća TRUE.
+		/// Ako je zadata vrednost ista kao vrednost polja na objektu, vraća
 		/// FALSE i ne menja vrednost polja.
 		/// </summary>
-		/// <param name="ae_Field">Polje Äija se vrednost treba postaviti.</param>
+		/// <param name="ae_Field">Polje čija se vrednost treba postaviti.</param>
 		/// <param name="ak_Value">Vrednost koja se postavlja.</param>
 		/// <returns>
-		/// TRUE - ako je zadata vrednost razliÄita od vrednosti date polja.
+		/// TRUE - ako je zadata vrednost različita od vrednosti date polja.
 		/// FALSE - ako je zadata vrednost ISTA kao vrednost datog polja.
 		/// </returns>
 		public bool CmpNSet(Enum ae_Field, object ak_Value)
@@ -296,30 +296,30 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// Postavljanje odreÄ‘enog polja na DB NULL.
+		/// Postavljanje određenog polja na DB NULL.
 		/// </summary>
-		/// <param name="ai_Field">Polje Äija vrednost treba biti null.</param>
+		/// <param name="ai_Field">Polje čija vrednost treba biti null.</param>
 		public void SetDBNull(int ai_Field)
 		{
 			mk_Storage.SetDBNull(ai_Field);
 		}
 
 		/// <summary>
-		/// Postavljanje odreÄ‘enog polja na DB NULL.
+		/// Postavljanje određenog polja na DB NULL.
 		/// </summary>
-		/// <param name="ae_Field">Polje Äija vrednost treba biti null.</param>
+		/// <param name="ae_Field">Polje čija vrednost treba biti null.</param>
 		public void SetDBNull(Enum ae_Field)
 		{
 			mk_Storage.SetDBNull(ae_Field);
 		}
 
 		/// <summary>
-		/// Da li polje sadrÅ¾i vrednost DB null?
+		/// Da li polje sadrži vrednost DB null?
 		/// </summary>
-		/// <param name="ai_Field">Polje Äiju vrednost treba ispitati.</param>
+		/// <param name="ai_Field">Polje čiju vrednost treba ispitati.</param>
 		/// <returns>
-		/// TRUE - polje sadrÅ¾i vrednost DB null.
-		/// FALSE - polje ne sadrÅ¾i vrednost DB null.
+		/// TRUE - polje sadrži vrednost DB null.
+		/// FALSE - polje ne sadrži vrednost DB null.
 		/// </returns>
 		public bool IsDBNull(int ai_Field)
 		{
@@ -329,12 +329,12 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// Da li polje sadrÅ¾i vrednost DB null?
+		/// Da li polje sadrži vrednost DB null?
 		/// </summary>
-		/// <param name="ae_Field">Polje Äiju vrednost treba ispitati.</param>
+		/// <param name="ae_Field">Polje čiju vrednost treba ispitati.</param>
 		/// <returns>
-		/// TRUE - polje sadrÅ¾i vrednost DB null.
-		/// FALSE - polje ne sadrÅ¾i vrednost DB null.
+		/// TRUE - polje sadrži vrednost DB null.
+		/// FALSE - polje ne sadrži vrednost DB null.
 		/// </returns>
 		public bool IsDBNull(Enum ae_Field)
 		{
@@ -347,7 +347,7 @@ namespace Dralevio.Data
 		/// <returns>
 		/// TRUE - specificirani zapis je validan i pribavljena je svaka kolona
 		/// zapisa iz tabele.
-		/// FALSE - specificirani zapis nije validan i nisu osveÅ¾ene nikakve
+		/// FALSE - specificirani zapis nije validan i nisu osvežene nikakve
 		/// informacije.
 		/// </returns>
 		public bool Select()
@@ -360,11 +360,11 @@ namespace Dralevio.Data
 		/// Pribavlja informacije o specificiranim kolonama zapisa.
 		/// </summary>
 		/// <param name="ak_Fields">
-		/// Kolone Äije informacije treba da budu pribavljene.
+		/// Kolone čije informacije treba da budu pribavljene.
 		/// </param>
 		/// <returns>
 		/// TRUE - specificirani zapis je validan i pribavljene su sve specificirane kolone.
-		/// FALSE - specificirani zapis nije validan i nisu osveÅ¾ene nikakve informacije.
+		/// FALSE - specificirani zapis nije validan i nisu osvežene nikakve informacije.
 		/// </returns>
 		public bool Select(params Enum[] ak_Fields)
 		{
@@ -386,7 +386,7 @@ namespace Dralevio.Data
 		/// Da li se specificirano polje promenilo od poslednjeg select-a?
 		/// </summary>
 		/// <param name="ai_Field">
-		/// Polje Äija se vrednost ispituje.
+		/// Polje čija se vrednost ispituje.
 		/// </param>
 		/// <returns>
 		/// TRUE - polje se promenilo.
@@ -401,7 +401,7 @@ namespace Dralevio.Data
 		/// Da li se specificirano polje promenilo od poslednjeg select-a?
 		/// </summary>
 		/// <param name="ae_Field">
-		/// Polje Äija se vrednost ispituje.
+		/// Polje čija se vrednost ispituje.
 		/// </param>
 		/// <returns>
 		/// TRUE - polje se promenilo.
@@ -431,7 +431,7 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// Da li se svako od prosleÄ‘enih polja promenilo u odnosu na zadnji
+		/// Da li se svako od prosleđenih polja promenilo u odnosu na zadnji
 		/// "select"?
 		/// </summary>
 		/// <param name="ak_Fields">Polja koja treba ispitati.</param>
@@ -451,8 +451,8 @@ namespace Dralevio.Data
 		/// bazi.
 		/// </summary>
 		/// <returns>
-		/// TRUE - data promena je uspeÅ¡no izvrÅ¡ena u skladu sa ostalim
-		/// ograniÄenjima.
+		/// TRUE - data promena je uspešno izvršena u skladu sa ostalim
+		/// ograničenjima.
 		/// FALSE - promenjene kolone nisu specificirane, zapis nije validan,
 		/// nema izmena, itd.
 		/// </returns>
@@ -472,12 +472,12 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// BriÅ¡e informacije koje predstavlja ovaj objekat iz DB.
+		/// Briše informacije koje predstavlja ovaj objekat iz DB.
 		/// </summary>
 		/// <returns>
-		/// TRUE - objekat koji se briÅ¡e je validan, i BCP je izvrÅ¡io brisanje
+		/// TRUE - objekat koji se briše je validan, i BCP je izvršio brisanje
 		/// informacija iz baze.
-		/// FALSE - objekat koji se "briÅ¡e" nije validan.
+		/// FALSE - objekat koji se "briše" nije validan.
 		/// </returns>
 		public virtual bool Delete()
 		{
@@ -485,7 +485,7 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// Upisuje u database ono Å¡to je u zapisu setovano.
+		/// Upisuje u database ono što je u zapisu setovano.
 		/// </summary>
 		/// <returns>True ili false u zavisnosti da li polja nisu bila validna.</returns>
 		public bool Insert()

@@ -13,7 +13,7 @@ using System.Collections.Generic;
 namespace Dralevio.Data
 {
 	/// <summary>
-	/// KeÅ¡ za sken tabele.
+	/// Keš za sken tabele.
 	/// </summary>
 	public sealed class k_SchemaCache : IDisposable
 	{
@@ -40,7 +40,7 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// Terminira keÅ¡ i otpuÅ¡ta sve alocirane resurse.
+		/// Terminira keš i otpušta sve alocirane resurse.
 		/// </summary>
 		public static void Terminate()
 		{
@@ -55,10 +55,10 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// Dohvatiti tabelu skena za odreÄ‘enu tabelu. Ako tabela ne postoji u
-		/// sken kesÅ¡u, vraÄ‡a skenu iz SQL servera.
+		/// Dohvatiti tabelu skena za određenu tabelu. Ako tabela ne postoji u
+		/// sken kesšu, vraća skenu iz SQL servera.
 		/// </summary>
-		/// <param name="as_Table">Tabela za koju se traÅ¾i sken.</param>
+		/// <param name="as_Table">Tabela za koju se traži sken.</param>
 		/// <param name="enumFieldType">Tip enumeratora za polja u tabeli</param>
 		/// <returns>Sken tabele.</returns>
 		public static k_TableSchema GetSchema(string as_Table, Type enumFieldType)
@@ -128,7 +128,7 @@ namespace Dralevio.Data
 		/// <summary>
 		/// Pribavi, ako je potrebno, sken od SQL servera.
 		/// </summary>
-		/// <param name="tableName">Tabela Äiji skena treba da bude pribavljen.</param>
+		/// <param name="tableName">Tabela čiji skena treba da bude pribavljen.</param>
 		/// <param name="enumFieldType">Tip enumeratora za polja u tabeli.</param>
 		/// <returns>Sken tabele.</returns>
 		private k_TableSchema RetrieveSchema(string tableName,
@@ -234,7 +234,7 @@ namespace Dralevio.Data
 		private bool mb_Disposed;
 
 		/// <summary>
-		/// <see cref="k_TableSchema"/> zapisi za Äuvanje skena za pojedine
+		/// <see cref="k_TableSchema"/> zapisi za čuvanje skena za pojedine
 		/// tabele.
 		/// </summary>
 		private readonly Dictionary<string,k_TableSchema> mk_Schemas;

@@ -66,7 +66,7 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// Pripremi komandu za izvrÅ¡avanje.
+		/// Pripremi komandu za izvršavanje.
 		/// </summary>
 		public void PrepareCommand(SqlCommand ak_Command)
 		{
@@ -77,9 +77,9 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// Kreira SQL komandu sa moguÄ‡noÅ¡Ä‡u specificiranja kommandnog suÅ¾atsa.
+		/// Kreira SQL komandu sa mogućnošću specificiranja kommandnog sužatsa.
 		/// </summary>
-		/// <param name="as_Text">Komadni sadraÅ¾aj.</param>
+		/// <param name="as_Text">Komadni sadražaj.</param>
 		/// <returns>Kreirana SQL komanda.</returns>
 		public SqlCommand CreateCommand(string as_Text)
 		{

@@ -22,7 +22,7 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// Kreira instancu SQL transakcije specificretei parametrom za naÄin rada.
+		/// Kreira instancu SQL transakcije specificretei parametrom za način rada.
 		/// </summary>
 		/// <param name="ab_ManualBegin">
 		/// Parametar false -> automatski start transakcije.
@@ -50,7 +50,7 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// ZapoÄinje novu transakciju.
+		/// Započinje novu transakciju.
 		/// </summary>
 		public void Begin()
 		{
@@ -116,7 +116,7 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// Indikacija da li je transakcija izvrÅ¡ena.
+		/// Indikacija da li je transakcija izvršena.
 		/// </summary>
 		protected bool mb_Completed;
 

@@ -14,7 +14,7 @@ using System.Collections.Generic;
 namespace Dralevio.Data
 {
 	/// <summary>
-	/// IdentifikaciÅ¡e tabelu - sqlTable.
+	/// Identifikaciše tabelu - sqlTable.
 	/// </summary>
 	public class k_TableSchema
 	{
@@ -39,7 +39,7 @@ namespace Dralevio.Data
 			public bool mb_AllowDBNull;
 
 			/// <summary>
-			/// Da li je kolona kljuÄ.
+			/// Da li je kolona ključ.
 			/// </summary>
 			public bool mb_IsKey;
 
@@ -70,12 +70,12 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// Konstruktor za keÅ¡iranje.
+		/// Konstruktor za keširanje.
 		/// </summary>
 		/// <param name="as_TableName">Ime tabele.</param>
 		/// <param name="enumFieldType">Tip enumeratora kolona.</param>
 		/// <param name="ai_MaxCacheCount">Maksimalna velicina.</param>
-		/// <param name="ab_CacheEnabled">Da li se Å¾eli keÅ¡iranje.</param>
+		/// <param name="ab_CacheEnabled">Da li se želi keširanje.</param>
 		public k_TableSchema(string as_TableName, Type enumFieldType,
 			int ai_MaxCacheCount, bool ab_CacheEnabled)
 			: this(as_TableName, enumFieldType,
@@ -84,7 +84,7 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// Konstruktor za keÅ¡iranje.
+		/// Konstruktor za keširanje.
 		/// </summary>
 		/// <param name="as_TableName">Ime tabele.</param>
 		/// <param name="enumFieldType">Tip enumeratora kolona.</param>
@@ -146,7 +146,7 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// Redni broj kljuÄa.
+		/// Redni broj ključa.
 		/// </summary>
 		public int KeyColumnIndex
 		{
@@ -213,7 +213,7 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// Dohvata niz u koji se graÄ‘e naÅ¡ generiÄki objekat enumeratora, a
+		/// Dohvata niz u koji se građe naš generički objekat enumeratora, a
 		/// koji je precizno formatiran za rad sa Strore Procedurama. Indeksi u
 		/// nizu odgovaraju vrednostima polja u tabeli, vrednsoti u nizu su tipa
 		/// System.Int32.
@@ -231,11 +231,11 @@ namespace Dralevio.Data
 		//---------------------------------------------------------------------
 
 		/// <summary>
-		/// SQL server se pita koje kolone tabela sadrÅ¾i. Informacije se
-		/// dobijaju u tabeli-skenu tabele, koju generiÅ¡e server.
+		/// SQL server se pita koje kolone tabela sadrži. Informacije se
+		/// dobijaju u tabeli-skenu tabele, koju generiše server.
 		/// </summary>
 		/// <param name="as_TableName">Ime tabele.</param>
-		/// <returns>Niz kolona koji sadrÅ¾i sve kolone tabele.</returns>
+		/// <returns>Niz kolona koji sadrži sve kolone tabele.</returns>
 		private static r_ColumnInfo[] ReadColumns(string as_TableName)
 		{
 			DataTable k_Table = null;
@@ -285,16 +285,16 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// Kreira int[] koji za index ima enum.index za naÅ¡ generiÄki objekat.
+		/// Kreira int[] koji za index ima enum.index za naš generički objekat.
 		/// Vrednost za indeks u nizu predstavlja redni broj kolone tabele u
-		/// bazi. Ako nema odgovarajuÄ‡e kolone u tabeli u bazi za neke od
-		/// pokazivaÄa iz nabrojivog tipa koji se sreÄ‡e u nizu,
+		/// bazi. Ako nema odgovarajuće kolone u tabeli u bazi za neke od
+		/// pokazivača iz nabrojivog tipa koji se sreće u nizu,
 		/// index = - 1.
 		/// Ova funkcija veoma intenzivno koristi pristup refleksiji kako iz
 		/// (s_ReadColumns) tako i za Enum.
 		/// </summary>
-		/// <param name="ak_EnumType">naÅ¡ generiÄki Enumerator objekat.</param>
-		/// <returns>child = d odgovarajuÄ‡ih pokazivaÄa.</returns>
+		/// <param name="ak_EnumType">naš generički Enumerator objekat.</param>
+		/// <returns>child = d odgovarajućih pokazivača.</returns>
 		private int[] LoadFieldMap(Type ak_EnumType)
 		{
 			// The map is indexed by the numeric enum value, so enum values are expected to run 0
@@ -325,9 +325,9 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// Dohvata specificirani objekat zapisa sa prosleÄ‘enim kljuÄem.
+		/// Dohvata specificirani objekat zapisa sa prosleđenim ključem.
 		/// </summary>
-		/// <param name="ak_Key">KljuÄ.</param>
+		/// <param name="ak_Key">Ključ.</param>
 		/// <returns>Specificirani objekat zapisa.</returns>
 		public IRowBase GetRecord(object ak_Key)
 		{
@@ -368,9 +368,9 @@ namespace Dralevio.Data
 
 		/// <summary>
 		/// Updateuje specificirani zapis ako postoji.
-		/// Interesantno je da ova funkcija uopÅ¡te nema implementaciju.
+		/// Interesantno je da ova funkcija uopšte nema implementaciju.
 		/// </summary>
-		/// <param name="ak_Key">KljuÄ.</param>
+		/// <param name="ak_Key">Ključ.</param>
 		public void UpdateRecord(object ak_Key)
 		{
 			lock (mk_Records)
@@ -379,9 +379,9 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// BriÅ¡e specificirani zapis ako postoji.
+		/// Briše specificirani zapis ako postoji.
 		/// </summary>
-		/// <param name="ak_Key">Primarni kljuÄ.</param>
+		/// <param name="ak_Key">Primarni ključ.</param>
 		public void DeleteRecord(object ak_Key)
 		{
 			lock (mk_Records)
@@ -392,7 +392,7 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// BriÅ¡e sve zapise.
+		/// Briše sve zapise.
 		/// </summary>
 		public void ClearRecords()
 		{
@@ -436,8 +436,8 @@ namespace Dralevio.Data
 		private readonly string ms_TableName;
 
 		/// <summary>
-		/// Indeks kolone koja predstavlje kljuÄ
-		/// -1 - Ako nema kljuÄa u tabeli.
+		/// Indeks kolone koja predstavlje ključ
+		/// -1 - Ako nema ključa u tabeli.
 		/// </summary>
 		private readonly int mi_KeyColumn;
 
