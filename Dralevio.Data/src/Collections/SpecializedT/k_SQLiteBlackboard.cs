@@ -50,26 +50,26 @@ namespace Dralevio.Data.Collections.SpecializedT
 					lk_Transaction.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS " + as_TableName + "Version (" +
 					                               "Version [bigint] NOT NULL)");
 
-					object k = lk_Transaction.ExecuteScalar("SELECT Version FROM " + as_TableName + "Version LIMIT 1");
+					object lk_Version = lk_Transaction.ExecuteScalar("SELECT Version FROM " + as_TableName + "Version LIMIT 1");
 					object lk_MaxVersion = lk_Transaction.ExecuteScalar("SELECT MAX(Version) FROM " + as_TableName);
 
-					if (k == null)
+					if (lk_Version == null)
 					{
 						lk_Transaction.ExecuteNonQuery("INSERT INTO " + as_TableName + "Version VALUES(1)");
-						k = 1L;
+						lk_Version = 1L;
 					}
-					if (lk_MaxVersion is long && (long) lk_MaxVersion > (long) k)
+					if (lk_MaxVersion is long && (long) lk_MaxVersion > (long) lk_Version)
 					{
 						//	fix possible update failure
 						long ll_MaxVersion = (long) lk_MaxVersion;
 						lk_Transaction.ExecuteNonQuery("UPDATE " + as_TableName + "Version SET Version = " +
 						                               ll_MaxVersion.ToString(NumberFormatInfo.InvariantInfo));
-						k = lk_MaxVersion;
+						lk_Version = lk_MaxVersion;
 					}
 
 					lk_Transaction.Commit();
 
-					return (long) k;
+					return (long) lk_Version;
 				}
 				catch (Exception ex)
 				{
