@@ -617,9 +617,9 @@ namespace Dralevio.Data.Collections.SpecializedT
 			{
 				try
 				{
-					var li_Remainder = 500;
+					var li_BatchSize = 500;
 					var li_Count = 0;
-					foreach (var lk_IdsBatch in ak_Ids.Batch(li_Remainder))
+					foreach (var lk_IdsBatch in ak_Ids.Batch(li_BatchSize))
 						using (DbCommand lk_Command = CreateDeleteAllMultipleCommand(lk_IdsBatch, as_KeySearchPattern))
 						{
 							if (lk_Command == null)
