@@ -181,13 +181,13 @@ namespace Dralevio.Data.Collections.SpecializedT
 			return this.ProviderFactory.OpenConnection(this.ConnectionString);
 		}
 
-		public Boolean Remove(String key, Boolean expandKey)
+		public Boolean Remove(String as_Key, Boolean ab_ExpandKey)
 		{
-			if (expandKey) key = ToAbsoluteKey(key);
-			if (key == null)
+			if (ab_ExpandKey) as_Key = ToAbsoluteKey(as_Key);
+			if (as_Key == null)
 				throw new ArgumentNullException("as_Key");
 			using(k_ConnectionSession lk_Session = Connect())
-			using (DbCommand lk_Command = CreateDeleteCommand(key))
+			using (DbCommand lk_Command = CreateDeleteCommand(as_Key))
 			{
 				if (lk_Command == null)
 					return false;
