@@ -65,8 +65,8 @@ namespace Dralevio.Data.Collections.SpecializedT
 
 		protected override DbCommand CreateDeleteAllCommand(string as_KeySearchPattern)
 		{
-			bool lb_Like, lb_Valid;
-			as_KeySearchPattern = ConvertSearchPattern(as_KeySearchPattern, out lb_Like, out lb_Valid);
+			bool lb_Like, lb_IsStar;
+			as_KeySearchPattern = ConvertSearchPattern(as_KeySearchPattern, out lb_Like, out lb_IsStar);
 
 			var lk_Command = ProviderFactory.CreateCommand(
 				string.Concat("UPDATE ", TableName, " SET Value = NULL, ValueType = 255, ExpirationDate = @ExpirationDate FROM ",
@@ -77,7 +77,7 @@ namespace Dralevio.Data.Collections.SpecializedT
 			lk_Command.AddParameter("@Id", Id);
 			lk_Command.AddParameter("@MinExpirationDate", DateTime.UtcNow);
 
-			if (as_KeySearchPattern != null && !lb_Valid)
+			if (as_KeySearchPattern != null && !lb_IsStar)
 			{
 				lk_Command.CommandText += lb_Like ? " AND k.[Key] LIKE @Key ESCAPE '/'" : " AND k.[Key] = @Key";
 				lk_Command.AddParameter("@Key", as_KeySearchPattern);
@@ -113,8 +113,8 @@ namespace Dralevio.Data.Collections.SpecializedT
 
 		protected override DbCommand CreateDeleteAllMultipleCommand(IEnumerable<int> ak_Ids, string as_KeySearchPattern)
 		{
-			bool lb_Like, lb_Valid;
-			as_KeySearchPattern = ConvertSearchPattern(as_KeySearchPattern, out lb_Like, out lb_Valid);
+			bool lb_Like, lb_IsStar;
+			as_KeySearchPattern = ConvertSearchPattern(as_KeySearchPattern, out lb_Like, out lb_IsStar);
 
 			var lk_IdsArray = ak_Ids.Select(ai_Id => ai_Id.ToString(System.Globalization.NumberFormatInfo.InvariantInfo)).ToArray();
 			if (lk_IdsArray.Length == 0)
@@ -130,7 +130,7 @@ namespace Dralevio.Data.Collections.SpecializedT
 			lk_Command.AddParameter("@ExpirationDate", r_Expirable.NeverExpiredTime);
 			lk_Command.AddParameter("@MinExpirationDate", DateTime.UtcNow);
 
-			if (as_KeySearchPattern != null && !lb_Valid)
+			if (as_KeySearchPattern != null && !lb_IsStar)
 			{
 				lk_Command.CommandText += lb_Like ? " AND k.[Key] LIKE @Key ESCAPE '/'" : " AND k.[Key] = @Key";
 				lk_Command.AddParameter("@Key", as_KeySearchPattern);
@@ -141,8 +141,8 @@ namespace Dralevio.Data.Collections.SpecializedT
 
 		protected override DbCommand CreateDeleteExpiredCommand(string as_KeySearchPattern)
 		{
-			bool lb_Like, lb_Valid;
-			as_KeySearchPattern = ConvertSearchPattern(as_KeySearchPattern, out lb_Like, out lb_Valid);
+			bool lb_Like, lb_IsStar;
+			as_KeySearchPattern = ConvertSearchPattern(as_KeySearchPattern, out lb_Like, out lb_IsStar);
 
 			var lk_Command = ProviderFactory.CreateCommand(
 				string.Concat("UPDATE ", TableName, " SET Value = NULL, ValueType = 255, ExpirationDate = @ExpirationDate FROM ",
@@ -153,7 +153,7 @@ namespace Dralevio.Data.Collections.SpecializedT
 			lk_Command.AddParameter("@Id", Id);
 			lk_Command.AddParameter("@MaxExpirationDate", DateTime.UtcNow);
 
-			if (as_KeySearchPattern != null && !lb_Valid)
+			if (as_KeySearchPattern != null && !lb_IsStar)
 			{
 				lk_Command.CommandText += lb_Like ? " AND k.[Key] LIKE @Key ESCAPE '/'" : " AND k.[Key] = @Key";
 				lk_Command.AddParameter("@Key", as_KeySearchPattern);
