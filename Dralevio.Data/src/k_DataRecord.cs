@@ -715,13 +715,13 @@ namespace Dralevio.Data
 						}
 					}
 
-					Tuple<string, object>[] oldPredicates = cache;
-					cache = new Tuple<string, object>[oldPredicates.Length + 1];
-					for (int i = 0; i < oldPredicates.Length; i++)
+					Tuple<string, object>[] oldCache = cache;
+					cache = new Tuple<string, object>[oldCache.Length + 1];
+					for (int i = 0; i < oldCache.Length; i++)
 					{
-						cache[i] = oldPredicates[i];
+						cache[i] = oldCache[i];
 					}
-					cache[oldPredicates.Length] = new Tuple<string, object>(name, value);
+					cache[oldCache.Length] = new Tuple<string, object>(name, value);
 				}
 			}
 		}
