@@ -592,33 +592,33 @@ namespace Dralevio.Data
 						}
 					}
 
-					StringBuilder SQLUpdate = new StringBuilder(59 + mk_Schema.TableName.Length + fieldsWrite.Length + fieldsQuery.Length);
+					StringBuilder SQLInsert = new StringBuilder(59 + mk_Schema.TableName.Length + fieldsWrite.Length + fieldsQuery.Length);
 
-					SQLUpdate.Append("INSERT INTO [");
-					SQLUpdate.Append(mk_Schema.TableName);
-					SQLUpdate.Append(']');
+					SQLInsert.Append("INSERT INTO [");
+					SQLInsert.Append(mk_Schema.TableName);
+					SQLInsert.Append(']');
 					if (fieldsQuery.Length > 0)
 					{
-						SQLUpdate.Append(" (");
-						SQLUpdate.Append(fieldsWrite.ToString());
-						SQLUpdate.Append(") VALUES (");
-						SQLUpdate.Append(fieldsQuery.ToString());
-						SQLUpdate.Append(')');
+						SQLInsert.Append(" (");
+						SQLInsert.Append(fieldsWrite.ToString());
+						SQLInsert.Append(") VALUES (");
+						SQLInsert.Append(fieldsQuery.ToString());
+						SQLInsert.Append(')');
 					}
 					else
 					{
-						SQLUpdate.Append(" DEFAULT VALUES");
+						SQLInsert.Append(" DEFAULT VALUES");
 					}
 
 					SqlParameter par = null;
 					if (mi_KeyField < 0)
 					{
-						SQLUpdate.Append("; SELECT @KeyValue=SCOPE_IDENTITY()");
+						SQLInsert.Append("; SELECT @KeyValue=SCOPE_IDENTITY()");
 						par = cmd.Parameters.Add("@KeyValue", SqlDbType.Int, 4);
 						par.Direction = ParameterDirection.Output;
 					}
 
-					cmd.CommandText = SQLUpdate.ToString();
+					cmd.CommandText = SQLInsert.ToString();
 					if (cmd.ExecuteNonQuery() > 0)
 					{
 						if (par != null)
@@ -644,9 +644,9 @@ namespace Dralevio.Data
 			{
 				using (k_SqlCon con = new k_SqlCon())
 				{
-					string SQLUpdate = "DELETE FROM [" + mk_Schema.TableName + "] WHERE " + ms_KeyColumn + "=@KeyValue";
+					string SQLDelete = "DELETE FROM [" + mk_Schema.TableName + "] WHERE " + ms_KeyColumn + "=@KeyValue";
 
-					SqlCommand cmd = con.CreateCommand(SQLUpdate);
+					SqlCommand cmd = con.CreateCommand(SQLDelete);
 					cmd.Parameters.AddWithValue("@KeyValue", _Key);
 
 					if (cmd.ExecuteNonQuery() > 0)
