@@ -119,7 +119,7 @@ namespace Dralevio.Data.Collections.SpecializedT
 		{
 			var li_Count = 0;
 			if (ms_TrackedBoardsPrefix != null)
-				li_Count = ((IBlackboard)GetTracked(ms_TrackedBoardsPrefix)).RemoveExpired();
+				li_Count = GetTracked(ms_TrackedBoardsPrefix).RemoveExpired();
 			return li_Count + Get(null).RemoveExpired();
 		}
 	}
