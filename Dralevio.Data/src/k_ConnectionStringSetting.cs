@@ -68,8 +68,8 @@ namespace Dralevio.Data
 			string pw;
 			if (Encrypted && (!(String.IsNullOrEmpty(pw = GetPW(ms_ConnectionStringEncrypted)))))
 			{
-				string encPw = ProtectedDataHelper.Unprotect(pw.Substring(2, pw.Length - 4));
-				ms_ConnectionString = ms_ConnectionStringEncrypted.Replace(pw, encPw);
+				string plainPw = ProtectedDataHelper.Unprotect(pw.Substring(2, pw.Length - 4));
+				ms_ConnectionString = ms_ConnectionStringEncrypted.Replace(pw, plainPw);
 			}
 			else
 			{
