@@ -168,15 +168,15 @@ WHERE s.Idx = @StringIdx",
 							{
 								while (lk_Reader.Read())
 								{
-									int li_Idx, li_Lcid2;
+									int li_Idx, li_ReadLcid;
 									k_StringInfo lk_StringInfo;
-									string ls_String = CreateStringFromReader(lk_Reader, out li_Idx, out li_Lcid2, out lk_StringInfo);
-									ak_StringDictionary.Add(li_Idx, li_Lcid2, ls_String);
+									string ls_String = CreateStringFromReader(lk_Reader, out li_Idx, out li_ReadLcid, out lk_StringInfo);
+									ak_StringDictionary.Add(li_Idx, li_ReadLcid, ls_String);
 									if (lk_StringInfo != null)
 									{
-										ak_StringDictionary.AddInfo(li_Idx, li_Lcid2, lk_StringInfo);
+										ak_StringDictionary.AddInfo(li_Idx, li_ReadLcid, lk_StringInfo);
 									}
-									if (li_Idx == ai_Id && ls_String != null && (li_Lcid2 == li_Lcid || (li_Lcid2 == li_TryingSubCulture || li_Lcid == cli_WildcardSub)))
+									if (li_Idx == ai_Id && ls_String != null && (li_ReadLcid == li_Lcid || (li_ReadLcid == li_TryingSubCulture || li_Lcid == cli_WildcardSub)))
 									{
 										lb_AppearsInGivenCulture = true;
 									}
