@@ -576,7 +576,7 @@ namespace Dralevio.Data.Collections.SpecializedT
 		/// <summary>
 		/// Creates the SELECT multi-all command.
 		/// </summary>
-		/// <param name="ak_Ids">The ys.</param>
+		/// <param name="ak_Ids">The IDs.</param>
 		/// <param name="as_KeySearchPattern">The key search pattern.</param>
 		protected override DbCommand CreateSelectAllMultipleCommand(IEnumerable<int> ak_Ids, string as_KeySearchPattern)
 		{
@@ -676,7 +676,7 @@ namespace Dralevio.Data.Collections.SpecializedT
 		/// </summary>
 		/// <param name="ak_Ids">The collection of IDs.</param>
 		/// <param name="as_Key">The key.</param>
-		/// <param name="ar_Item">The r item.</param>
+		/// <param name="ar_Item">The item.</param>
 		public void SetMultiple(IEnumerable<int> ak_Ids, string as_Key, r_Expirable ar_Item)
 		{
 			try
@@ -703,7 +703,7 @@ namespace Dralevio.Data.Collections.SpecializedT
 		/// Applies the changes.
 		/// </summary>
 		/// <param name="al_Version">The version.</param>
-		/// <param name="ak_ChangedPairs">The changed kvPs.</param>
+		/// <param name="ak_ChangedPairs">The changed pairs.</param>
 		public void ApplyChanges(long al_Version, IEnumerable<KeyValuePair<string, r_Expirable>> ak_ChangedPairs)
 		{
 			try
