@@ -92,7 +92,7 @@ namespace Dralevio.Data
 		/// <summary>
 		/// Maximal number of records to cache.
 		/// </summary>
-		[ConfigurationProperty("MaxRecordCount", DefaultValue = 25600)]
+		[ConfigurationProperty("MaxRecordCount", DefaultValue = DefaultMaxRecordCount)]
 		public int MaxRecordCount
 		{
 			get
