@@ -592,33 +592,33 @@ namespace Dralevio.Data
 						}
 					}
 
-					StringBuilder SQLUpdate = new StringBuilder(59 + mk_Schema.TableName.Length + fieldsWrite.Length + fieldsQuery.Length);
+					StringBuilder SQLInsert = new StringBuilder(59 + mk_Schema.TableName.Length + fieldsWrite.Length + fieldsQuery.Length);
 
-					SQLUpdate.Append("INSERT INTO [");
-					SQLUpdate.Append(mk_Schema.TableName);
-					SQLUpdate.Append(']');
+					SQLInsert.Append("INSERT INTO [");
+					SQLInsert.Append(mk_Schema.TableName);
+					SQLInsert.Append(']');
 					if (fieldsQuery.Length > 0)
 					{
-						SQLUpdate.Append(" (");
-						SQLUpdate.Append(fieldsWrite.ToString());
-						SQLUpdate.Append(") VALUES (");
-						SQLUpdate.Append(fieldsQuery.ToString());
-						SQLUpdate.Append(')');
+						SQLInsert.Append(" (");
+						SQLInsert.Append(fieldsWrite.ToString());
+						SQLInsert.Append(") VALUES (");
+						SQLInsert.Append(fieldsQuery.ToString());
+						SQLInsert.Append(')');
 					}
 					else
 					{
-						SQLUpdate.Append(" DEFAULT VALUES");
+						SQLInsert.Append(" DEFAULT VALUES");
 					}
 
 					SqlParameter par = null;
 					if (mi_KeyField < 0)
 					{
-						SQLUpdate.Append("; SELECT @KeyValue=SCOPE_IDENTITY()");
+						SQLInsert.Append("; SELECT @KeyValue=SCOPE_IDENTITY()");
 						par = cmd.Parameters.Add("@KeyValue", SqlDbType.Int, 4);
 						par.Direction = ParameterDirection.Output;
 					}
 
-					cmd.CommandText = SQLUpdate.ToString();
+					cmd.CommandText = SQLInsert.ToString();
 					if (cmd.ExecuteNonQuery() > 0)
 					{
 						if (par != null)
@@ -644,9 +644,9 @@ namespace Dralevio.Data
 			{
 				using (k_SqlCon con = new k_SqlCon())
 				{
-					string SQLUpdate = "DELETE FROM [" + mk_Schema.TableName + "] WHERE " + ms_KeyColumn + "=@KeyValue";
+					string SQLDelete = "DELETE FROM [" + mk_Schema.TableName + "] WHERE " + ms_KeyColumn + "=@KeyValue";
 
-					SqlCommand cmd = con.CreateCommand(SQLUpdate);
+					SqlCommand cmd = con.CreateCommand(SQLDelete);
 					cmd.Parameters.AddWithValue("@KeyValue", _Key);
 
 					if (cmd.ExecuteNonQuery() > 0)
@@ -715,13 +715,13 @@ namespace Dralevio.Data
 						}
 					}
 
-					Tuple<string, object>[] oldPredicates = cache;
-					cache = new Tuple<string, object>[oldPredicates.Length + 1];
-					for (int i = 0; i < oldPredicates.Length; i++)
+					Tuple<string, object>[] oldCache = cache;
+					cache = new Tuple<string, object>[oldCache.Length + 1];
+					for (int i = 0; i < oldCache.Length; i++)
 					{
-						cache[i] = oldPredicates[i];
+						cache[i] = oldCache[i];
 					}
-					cache[oldPredicates.Length] = new Tuple<string, object>(name, value);
+					cache[oldCache.Length] = new Tuple<string, object>(name, value);
 				}
 			}
 		}
