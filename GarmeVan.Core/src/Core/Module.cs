@@ -36,8 +36,6 @@ namespace GarmeVan.Core
             container.RegisterType<INodeJSProcess, NodeJSProcess>(new ContainerControlledLifetimeManager());
             container.RegisterType<IProcessStarter, ProcessStarter>();
 
-            // ---- Further Core services (legacy host, downloads, dialogs, SiteRemote, screenshot,
-            // ---- serial port, system, ...): add their registrations below this line.
             container.RegisterType<IGarmeVanLegacy, GarmeVanLegacy>(new ContainerControlledLifetimeManager());
             container.RegisterType<IGarmeVanLegacyConfig, GarmeVanLegacyConfig>(new ContainerControlledLifetimeManager());
             container.RegisterType<IConfig, GarmeVanLegacyConfig>(new ContainerControlledLifetimeManager());
