@@ -57,7 +57,7 @@ namespace GarmeVan.Objects.Contracts
         string getPageTitle(int webViewId);
         string[] getPageFavIcons(int webViewId);
         string[] getUrlWhitelistFilters(int webViewId);
-        void setUrlWhitelistFilters(int webViewId, string[] urlBlackListFilters);
+        void setUrlWhitelistFilters(int webViewId, string[] urlWhitelistFilters);
         string getInterfaceDefinition(int webViewId);
         void print(int webViewId, string jobName);
         void registerInterface(JObject interfaceDefinition);
