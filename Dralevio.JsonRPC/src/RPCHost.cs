@@ -11,7 +11,7 @@ using Newtonsoft.Json;
 namespace Dralevio.JsonRPC
 {
 	/// <summary>
-	/// Impements <see cref="IRPCHost"/> and handles remote procedure calls.
+	/// Implements <see cref="RPCHostBase"/> and handles remote procedure calls.
 	/// </summary>
 	public class RPCHost : RPCHostBase
 	{
@@ -44,7 +44,7 @@ namespace Dralevio.JsonRPC
 		/// </summary>
 		/// <param name="client"><see cref="MessageClient"/> of the communication channel.</param>
 		/// <param name="useGuidsAsId">Use guids as <see cref="JsonRPCId.Id">.</param>
-		/// <param name="knownTypes">Types to use in <see cref="IRPCHost"/>.</param>
+		/// <param name="knownTypes">Types to use in <see cref="RPCHostBase"/>.</param>
 		public RPCHost(MessageClient client, bool useGuidsAsId, IEnumerable<Type> knownTypes = null)
             : base(useGuidsAsId, knownTypes)
 		{
@@ -58,7 +58,7 @@ namespace Dralevio.JsonRPC
 		/// </summary>
 		/// <param name="server"><see cref="MessageServer"/> of the communication channel.</param>
 		/// <param name="useGuidsAsId">Use guids as <see cref="JsonRPCId.Id">.</param>
-		/// <param name="knownTypes">Types to use in <see cref="IRPCHost"/>.</param>
+		/// <param name="knownTypes">Types to use in <see cref="RPCHostBase"/>.</param>
 		public RPCHost(MessageServer server, bool useGuidsAsId, IEnumerable<Type> knownTypes = null)
 			: base(useGuidsAsId, knownTypes)
 		{
@@ -67,7 +67,7 @@ namespace Dralevio.JsonRPC
 		}
 		#endregion
 
-		#region IRPCHost members
+		#region RPCHostBase members
 
 		/// <summary>
 		/// Invokes a rempote procedure.
