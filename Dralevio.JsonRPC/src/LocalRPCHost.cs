@@ -13,15 +13,13 @@ namespace Dralevio.JsonRPC
 
         public override Response Invoke(Request jsonRequest, Type returnType)
         {
-            Response response = InvokeLocal(jsonRequest);
-            return response;
+            return InvokeLocal(jsonRequest);
         }
 
         public Response Invoke(string requestString)
         {
             var request = JsonConvert.DeserializeObject<Request>(requestString);
-            Response response = InvokeLocal(request);
-            return response;
+            return InvokeLocal(request);
         }
     }
 }

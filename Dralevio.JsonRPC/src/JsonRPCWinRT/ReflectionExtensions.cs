@@ -35,8 +35,7 @@ namespace JsonRPCWinRT
                 get {
                     if (methods == null)
                     {
-                        var methodInfos = type.GetMethods();
-                        methods = methodInfos;
+                        methods = type.GetMethods();
                     }
                     return methods;
                 }
