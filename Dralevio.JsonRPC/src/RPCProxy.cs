@@ -16,9 +16,6 @@ namespace Dralevio.JsonRPC
 
 		public object InvokeMethod(MethodInfo methodInfo, object[] args)
 		{
-			ReflectionExtensions.GetCustomAttributes(methodInfo, typeof(RPCIgnoreAttribute), true);
-			var selfType = GetType();
-
 			var ignoreAttribute = (RPCIgnoreAttribute)ReflectionExtensions.GetCustomAttributes(methodInfo, typeof(RPCIgnoreAttribute), true).FirstOrDefault();
 			if (ignoreAttribute != null)
 			{
