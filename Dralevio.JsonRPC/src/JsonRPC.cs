@@ -210,11 +210,11 @@ namespace Dralevio.JsonRPC
 		/// <summary>
 		/// Explicitly converts a value to a response RPC object with the value as <see cref="Result"/>.
 		/// </summary>
-		/// <param name="b">Value to wrap.</param>
+		/// <param name="value">Value to wrap.</param>
 		/// <returns>Response RPC object holding the value.</returns>
-		public static explicit operator Response<T>(T b)
+		public static explicit operator Response<T>(T value)
 		{
-			return new Response<T>(b);
+			return new Response<T>(value);
 		}
 
 		/// <summary>
