@@ -11,7 +11,7 @@ using Newtonsoft.Json;
 namespace Dralevio.JsonRPC
 {
 	/// <summary>
-	/// Implements <see cref="RPCHostBase"/> and handles remote procedure calls.
+	/// Extends <see cref="RPCHostBase"/> and handles remote procedure calls.
 	/// </summary>
 	public class RPCHost : RPCHostBase
 	{
