@@ -65,7 +65,7 @@ namespace GarmeVan.ObjectModelJSEngine
       // The empty marker becomes null only in the field; the inner view is still built from the
       // original object. For example, the factory's Create(type, null) leaves this field null
       // while the inner factory receives an EmptyWebViewCreationParams instance.
-      this.parameters = parameters is EmptyWebViewCreationParams ? (WebViewCreationParams) null : parameters;
+      this.parameters = parameters is EmptyWebViewCreationParams ? null : parameters;
       this.webView = factory.Create(browserType, parameters);
       // The handlers read Loaded and Ready when the inner view fires, so callbacks assigned after
       // construction are still called.
@@ -237,7 +237,7 @@ namespace GarmeVan.ObjectModelJSEngine
     private void WebBrowser_Loaded()
     {
       // Navigates to a URL that LoadUrl deferred, if there is one, before notifying Loaded.
-      if (this.startUrl != (Uri) null)
+      if (this.startUrl != null)
         this.webView.LoadUrl(this.startUrl, this.shouldLogStartUrl);
       Action loaded = this.Loaded;
       if (loaded == null)
@@ -273,7 +273,7 @@ namespace GarmeVan.ObjectModelJSEngine
       }
       else
       {
-        this.startUrl = (Uri) null;
+        this.startUrl = null;
         this.webView.LoadUrl(frameId, url, logNavigation);
       }
     }
@@ -287,7 +287,7 @@ namespace GarmeVan.ObjectModelJSEngine
       }
       else
       {
-        this.startUrl = (Uri) null;
+        this.startUrl = null;
         this.webView.LoadUrl(url, logNavigation);
       }
     }
@@ -530,7 +530,7 @@ namespace GarmeVan.ObjectModelJSEngine
     /// The argument goes through JObject.FromObject before it reaches the inner view, rather than
     /// being passed as it is.
     /// </summary>
-    public void UpdateViewProperties(JObject viewProperties) => this.webView.UpdateViewProperties(JObject.FromObject((object) viewProperties));
+    public void UpdateViewProperties(JObject viewProperties) => this.webView.UpdateViewProperties(JObject.FromObject(viewProperties));
 
     public void Search(string searchTerm, bool matchCase, bool forward) => this.webView.Search(searchTerm, matchCase, forward);
 

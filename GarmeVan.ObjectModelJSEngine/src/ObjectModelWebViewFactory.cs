@@ -43,7 +43,7 @@ namespace GarmeVan.ObjectModelJSEngine
 			}
 			// Delegate.Combine keeps any handler already on Disposed and adds the removal after
 			// it.
-			webView.Disposed = (System.Action)System.Delegate.Combine((System.Delegate)webView.Disposed, (System.Delegate)new System.Action(delegate
+			webView.Disposed = (System.Action)System.Delegate.Combine(webView.Disposed, new System.Action(delegate
 			{
 				resources.Remove(webView.ID);
 			}));
