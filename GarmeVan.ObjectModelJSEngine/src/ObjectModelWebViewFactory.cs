@@ -28,7 +28,6 @@ namespace GarmeVan.ObjectModelJSEngine
 
 		public IObjectModelWebView Create(BrowserType browserType, WebViewCreationParams parameters)
 		{
-			IUnityContainer unityContainer = container;
 			// A null parameter set becomes EmptyWebViewCreationParams, which the view's
 			// constructor turns back into a null field.
 			ResolverOverride[] overrides = new ResolverOverride[2]
@@ -36,7 +35,7 @@ namespace GarmeVan.ObjectModelJSEngine
 				new ParameterOverride("browserType", browserType),
 				new ParameterOverride("parameters", parameters ?? new EmptyWebViewCreationParams())
 			};
-			ObjectModelWebView webView = unityContainer.Resolve<ObjectModelWebView>(overrides);
+			ObjectModelWebView webView = container.Resolve<ObjectModelWebView>(overrides);
 			if (webView.ID == -1)
 			{
 				return null;
