@@ -35,10 +35,10 @@ namespace GarmeVan.ObjectModelJSEngine
 
 		public void Initialize()
 		{
-			container.RegisterType<IObjectModelJSEngine, ObjectModelJSEngine>(new InjectionMember[0]);
-			container.RegisterType<IObjectModelNodeJSFactory, ObjectModelNodeJSFactory>(new InjectionMember[0]);
-			container.RegisterType<IObjectModelWebView, ObjectModelWebView>(new InjectionMember[0]);
-			container.RegisterType<IObjectModelWebViewFactory, ObjectModelWebViewFactory>(new InjectionMember[0]);
+			container.RegisterType<IObjectModelJSEngine, ObjectModelJSEngine>();
+			container.RegisterType<IObjectModelNodeJSFactory, ObjectModelNodeJSFactory>();
+			container.RegisterType<IObjectModelWebView, ObjectModelWebView>();
+			container.RegisterType<IObjectModelWebViewFactory, ObjectModelWebViewFactory>();
 		}
 	}
 }

@@ -115,7 +115,7 @@ namespace GarmeVan.ObjectModelJSEngine
     {
       // Uses the IWeb registered in the parent container when there is one, and otherwise resolves
       // one from the current container.
-      GarmeVan.Objects.Contracts.IWeb web = this.parentUnityContainer.IsRegistered<GarmeVan.Objects.Contracts.IWeb>() ? this.parentUnityContainer.Resolve<GarmeVan.Objects.Contracts.IWeb>(new ResolverOverride[0]) : this.currentUnityContainer.Resolve<GarmeVan.Objects.Contracts.IWeb>(new ResolverOverride[0]);
+      GarmeVan.Objects.Contracts.IWeb web = this.parentUnityContainer.IsRegistered<GarmeVan.Objects.Contracts.IWeb>() ? this.parentUnityContainer.Resolve<GarmeVan.Objects.Contracts.IWeb>() : this.currentUnityContainer.Resolve<GarmeVan.Objects.Contracts.IWeb>();
       // The IWeb object is told first, with this view's ID alongside the popup's values, before
       // the local PopupViewCreated callback runs.
       web.OnPopupViewCreated(this.ID, popupViewId, popupHandle, targetUrl, createParams);
