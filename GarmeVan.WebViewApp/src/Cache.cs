@@ -48,10 +48,10 @@ namespace GarmeVan.WebViewApp
 		public Cache(IUnityContainer container)
 		{
 			this.container = container;
-			config = container.Resolve<IGarmeVanLegacyConfig>(new ResolverOverride[0]).Config;
-			applicationConfig = container.Resolve<IApplicationConfig>(new ResolverOverride[0]);
-			appInfo = container.Resolve<IAppInfo>(new ResolverOverride[0]);
-			logger = container.Resolve<ILog>(new ResolverOverride[0]);
+			config = container.Resolve<IGarmeVanLegacyConfig>().Config;
+			applicationConfig = container.Resolve<IApplicationConfig>();
+			appInfo = container.Resolve<IAppInfo>();
+			logger = container.Resolve<ILog>();
 			ReadLogoutConfig();
 		}
 
