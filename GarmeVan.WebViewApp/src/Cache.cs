@@ -183,8 +183,7 @@ namespace GarmeVan.WebViewApp
 			foreach (string text in Directory.GetFiles(CachePath))
 			{
 				bool flag = false;
-				string[] array2 = array;
-				foreach (string value in array2)
+				foreach (string value in array)
 				{
 					if (text.IndexOf(value) != -1)
 					{
