@@ -57,10 +57,10 @@ namespace GarmeVan.WebViewApp
 
 		public void EnsureCache()
 		{
-			string value = applicationConfig.Get("app.folder", "WebApp");
-			string value2 = applicationConfig.Get("app.name", "Standalone");
-			string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "DRALEVIO\\GarmeVan\\cache\\apps\\");
-			CachePath = Path.Combine(path, value, value2);
+			string appFolder = applicationConfig.Get("app.folder", "WebApp");
+			string appName = applicationConfig.Get("app.name", "Standalone");
+			string appsCachePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "DRALEVIO\\GarmeVan\\cache\\apps\\");
+			CachePath = Path.Combine(appsCachePath, appFolder, appName);
 			if (!Directory.Exists(CachePath))
 			{
 				Directory.CreateDirectory(CachePath);
@@ -82,17 +82,17 @@ namespace GarmeVan.WebViewApp
 			{
 				clearCacheOnScreenSaverActivate = (bool)config["screensaver"]["onScreensaverActivate"]["logout"];
 			}
-			JToken jToken = config["logout"];
-			if (jToken != null)
+			JToken logoutConfig = config["logout"];
+			if (logoutConfig != null)
 			{
-				JObject jObject = (JObject)jToken["clearCache"];
-				clearCacheWebSql = (bool)jObject["webSql"];
-				clearCacheIndexedDB = (bool)jObject["indexedDB"];
-				clearCacheLocalStorage = (bool)jObject["localStorage"];
-				clearCacheApplicationCache = (bool)jObject["applicationCache"];
-				clearCacheTempFiles = (bool)jObject["tempFiles"];
-				clearCacheCertificates = (bool)jObject["certificates"];
-				clearCookies = (bool)jToken["clearCookies"];
+				JObject clearCacheConfig = (JObject)logoutConfig["clearCache"];
+				clearCacheWebSql = (bool)clearCacheConfig["webSql"];
+				clearCacheIndexedDB = (bool)clearCacheConfig["indexedDB"];
+				clearCacheLocalStorage = (bool)clearCacheConfig["localStorage"];
+				clearCacheApplicationCache = (bool)clearCacheConfig["applicationCache"];
+				clearCacheTempFiles = (bool)clearCacheConfig["tempFiles"];
+				clearCacheCertificates = (bool)clearCacheConfig["certificates"];
+				clearCookies = (bool)logoutConfig["clearCookies"];
 				clearAuthentication = clearCacheTempFiles;
 			}
 		}
@@ -117,9 +117,9 @@ namespace GarmeVan.WebViewApp
 				}
 				if (cacheTypeFromConfig != CacheType.None)
 				{
-					string value = applicationConfig.Get("app.folder", "WebApp");
-					string value2 = applicationConfig.Get("app.name", "Standalone");
-					logger.Log(LogType.GarmeVan, LogLevel.Info, "GarmeVanNG", $"Clearing cache for '{value + "/" + value2}'");
+					string appFolder = applicationConfig.Get("app.folder", "WebApp");
+					string appName = applicationConfig.Get("app.name", "Standalone");
+					logger.Log(LogType.GarmeVan, LogLevel.Info, "GarmeVanNG", $"Clearing cache for '{appFolder + "/" + appName}'");
 				}
 				cacheManager.DeleteCache(cacheTypeFromConfig);
 				DeleteCacheFolder();
@@ -174,46 +174,46 @@ namespace GarmeVan.WebViewApp
 			{
 				return;
 			}
-			string[] array = new string[3]
+			string[] filesToKeep = new string[3]
 			{
 				"Cookies",
 				"Cookies-journal",
 				"Authentication.db"
 			};
-			foreach (string text in Directory.GetFiles(CachePath))
+			foreach (string file in Directory.GetFiles(CachePath))
 			{
-				bool flag = false;
-				foreach (string value in array)
+				bool keep = false;
+				foreach (string fileToKeep in filesToKeep)
 				{
-					if (text.IndexOf(value) != -1)
+					if (file.IndexOf(fileToKeep) != -1)
 					{
-						flag = true;
+						keep = true;
 					}
 				}
-				if (!flag)
+				if (!keep)
 				{
-					File.Delete(text);
+					File.Delete(file);
 				}
 			}
-			string path = Path.Combine(CachePath, "GPUCache");
-			if (Directory.Exists(path))
+			string gpuCacheFolder = Path.Combine(CachePath, "GPUCache");
+			if (Directory.Exists(gpuCacheFolder))
 			{
-				Directory.Delete(path, recursive: true);
+				Directory.Delete(gpuCacheFolder, recursive: true);
 			}
-			string path2 = Path.Combine(CachePath, "Dictionaries");
-			if (Directory.Exists(path2))
+			string dictionariesFolder = Path.Combine(CachePath, "Dictionaries");
+			if (Directory.Exists(dictionariesFolder))
 			{
-				Directory.Delete(path2, recursive: true);
+				Directory.Delete(dictionariesFolder, recursive: true);
 			}
-			string path3 = Path.Combine(CachePath, "File System");
-			if (Directory.Exists(path3))
+			string fileSystemFolder = Path.Combine(CachePath, "File System");
+			if (Directory.Exists(fileSystemFolder))
 			{
-				Directory.Delete(path3, recursive: true);
+				Directory.Delete(fileSystemFolder, recursive: true);
 			}
-			string path4 = Path.Combine(CachePath, "Cache");
-			if (Directory.Exists(path4))
+			string cacheFolder = Path.Combine(CachePath, "Cache");
+			if (Directory.Exists(cacheFolder))
 			{
-				Directory.Delete(path4, recursive: true);
+				Directory.Delete(cacheFolder, recursive: true);
 			}
 		}
 
@@ -224,14 +224,14 @@ namespace GarmeVan.WebViewApp
 				if (Directory.Exists(CachePath))
 				{
 					CacheType cacheTypeFromConfig = GetCacheTypeFromConfig();
-					string path = Path.Combine(CachePath, "success.txt");
-					if (!File.Exists(path))
+					string successFilePath = Path.Combine(CachePath, "success.txt");
+					if (!File.Exists(successFilePath))
 					{
 						ClearCache(isAfterCefAppExit: false);
 					}
-					else if (File.ReadAllText(path) == ((int)cacheTypeFromConfig).ToString())
+					else if (File.ReadAllText(successFilePath) == ((int)cacheTypeFromConfig).ToString())
 					{
-						File.Delete(path);
+						File.Delete(successFilePath);
 					}
 					else
 					{
