@@ -149,8 +149,8 @@ namespace GarmeVan.WebViewApp
 
                         message_1.id = request.id;
 
-                        var viewId = (int)(long)((object[])request.@params)[0];
-                        var windowHandle = (int)(long)((object[])request.@params)[1];
+                        var viewId = (int)(long)request.@params[0];
+                        var windowHandle = (int)(long)request.@params[1];
 
                         CreatePopupObjectModelWebView(viewId, windowHandle);
 
