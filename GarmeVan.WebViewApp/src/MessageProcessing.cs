@@ -145,25 +145,25 @@ namespace GarmeVan.WebViewApp
             {
                 case "popupViewCreated":
                     {
-                        dynamic message_1 = new ExpandoObject();
+                        dynamic response = new ExpandoObject();
 
-                        message_1.id = request.id;
+                        response.id = request.id;
 
                         var viewId = (int)(long)request.@params[0];
                         var windowHandle = (int)(long)request.@params[1];
 
                         CreatePopupObjectModelWebView(viewId, windowHandle);
 
-                        cefProcess.WriteLineToStandardInput(rpcCefCommandPrefix + JsonConvert.SerializeObject(message_1));
+                        cefProcess.WriteLineToStandardInput(rpcCefCommandPrefix + JsonConvert.SerializeObject(response));
                         break;
                     }
                 case "shutdown":
                     {
-                        dynamic message_2 = new ExpandoObject();
+                        dynamic response = new ExpandoObject();
 
-                        message_2.id = request.id;
+                        response.id = request.id;
 
-                        cefProcess.WriteLineToStandardInput(rpcCefCommandPrefix + JsonConvert.SerializeObject(message_2));
+                        cefProcess.WriteLineToStandardInput(rpcCefCommandPrefix + JsonConvert.SerializeObject(response));
                         break;
                     }
                 default:
