@@ -159,7 +159,7 @@ namespace GarmeVan.WebViewApp
 
         private void MessageProcessing_OnNavigateCommand(object sender, NavigateCommandEventArgs e)
         {
-            mainView?.ObjectModelWebView.LoadUrl(new Uri(e.Url), true); // Make tryApplyDeviceScaleFactor true because we expect an absolute URL in this case!
+            mainView?.ObjectModelWebView.LoadUrl(new Uri(e.Url), true);
         }
 
         private void WaitForCefReady(ManualResetEvent ready, ManualResetEvent cefProcessExited)
