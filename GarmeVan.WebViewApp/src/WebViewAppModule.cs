@@ -232,8 +232,8 @@ namespace GarmeVan.WebViewApp
 
             mainView?.Dispose();
 
-            var doNotClearCoockies = messageProcessing.QuitReason == "screensaver";
-            cache.ClearCache(true, doNotClearCoockies);
+            var quitBecauseOfScreenSaver = messageProcessing.QuitReason == "screensaver";
+            cache.ClearCache(true, quitBecauseOfScreenSaver);
 
             // Notify watchdog that we have shut down
             Console.Out.WriteLine("8A491A49C:shutdown");
