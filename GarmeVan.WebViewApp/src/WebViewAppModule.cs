@@ -159,7 +159,7 @@ namespace GarmeVan.WebViewApp
 
         private void MessageProcessing_OnNavigateCommand(object sender, NavigateCommandEventArgs e)
         {
-            mainView?.ObjectModelWebView.LoadUrl(new Uri(e.Url), true); // Make tryApplyDeviceScaleFactor true because we expect an absolute URL in this case!
+            mainView?.ObjectModelWebView.LoadUrl(new Uri(e.Url), true);
         }
 
         private void WaitForCefReady(ManualResetEvent ready, ManualResetEvent cefProcessExited)
@@ -232,8 +232,8 @@ namespace GarmeVan.WebViewApp
 
             mainView?.Dispose();
 
-            var doNotClearCoockies = messageProcessing.QuitReason == "screensaver";
-            cache.ClearCache(true, doNotClearCoockies);
+            var quitBecauseOfScreenSaver = messageProcessing.QuitReason == "screensaver";
+            cache.ClearCache(true, quitBecauseOfScreenSaver);
 
             // Notify watchdog that we have shut down
             Console.Out.WriteLine("8A491A49C:shutdown");
