@@ -38,7 +38,7 @@ namespace GarmeVan.WebView
 				}, TimeSpan.FromSeconds(20.0));
 				switch (signaledIndex)
 				{
-				case 258:
+				case WaitHandle.WaitTimeout:
 					return new JObject
 					{
 						{

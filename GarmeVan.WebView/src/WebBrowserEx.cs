@@ -10,7 +10,7 @@ namespace GarmeVan.WebView
 		public override bool PreProcessMessage(ref Message msg)
 		{
 			//F5 key down
-			if (msg.Msg == 256 && (byte)msg.WParam.ToInt32() == 116)
+			if (msg.Msg == 256 && (byte)msg.WParam.ToInt32() == (int)Keys.F5)
 			{
 			  return true;
 			}
