@@ -21,7 +21,7 @@ namespace GarmeVan.WebView
 
 		private object syncRoot = new object();
 
-		private Task currentLogTask = Task.Run((Action)delegate
+		private Task currentLogTask = Task.Run(delegate
 		{
 		});
 

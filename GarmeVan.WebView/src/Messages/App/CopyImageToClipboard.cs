@@ -28,7 +28,7 @@ namespace GarmeVan.WebView.Messages.App
                try {
                   using (var inputStream = File.OpenRead(path)) {
                      byte[] data = ReadFully(inputStream);
-                     using (Bitmap bmp = new SimpleDecoder().DecodeFromBytes(data, (long)data.Length)) {
+                     using (Bitmap bmp = new SimpleDecoder().DecodeFromBytes(data, data.Length)) {
                         Clipboard.SetImage(bmp);
                      }
                   }
