@@ -17,9 +17,9 @@ namespace GarmeVan.WebView.Messages.View
          this.garmeVanLegacyLog = container.Resolve<IGarmeVanLegacyLog>();
          this.surfRestrictions = surfRestrictions;
 
-         var c = container.Resolve<IGarmeVanLegacyConfig>().Config;
-         if (c["logging"] != null) {
-            this.removeQueryParameters = (bool)c["logging"]["removeQueryParametersFromUrl"];
+         var config = container.Resolve<IGarmeVanLegacyConfig>().Config;
+         if (config["logging"] != null) {
+            this.removeQueryParameters = (bool)config["logging"]["removeQueryParametersFromUrl"];
          }
       }
 

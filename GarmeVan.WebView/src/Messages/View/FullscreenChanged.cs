@@ -29,12 +29,12 @@ namespace GarmeVan.WebView.Messages.View {
 			if(isLoading)
 				return;
 
-			var r = workarea.WorkArea;
+			var workAreaRect = workarea.WorkArea;
 			if(isFullscreen) {
 				if(currentCloseFullscreenButton != null)
 					return;
 				new Thread(new ThreadStart(() => {
-					currentCloseFullscreenButton = new CloseButtonBackground(new System.Drawing.Point(r.Left + 20, r.Top + 20));
+					currentCloseFullscreenButton = new CloseButtonBackground(new System.Drawing.Point(workAreaRect.Left + 20, workAreaRect.Top + 20));
 					currentCloseFullscreenButton.FormClosed += new FormClosedEventHandler(currentCloseFullscreenButton_FormClosed);
 					currentCloseFullscreenButton.Show(webView);
 					Application.Run();

@@ -37,8 +37,8 @@ namespace GarmeVan.WebView.Messages.View
                return false;
             }
 
-            var a = obj as AuthCredentialRequest;
-            return a.IsProxy == this.IsProxy && a.Host == this.Host && a.Port == this.Port && a.Scheme == this.Scheme;
+            var other = obj as AuthCredentialRequest;
+            return other.IsProxy == this.IsProxy && other.Host == this.Host && other.Port == this.Port && other.Scheme == this.Scheme;
          }
 
          public override int GetHashCode() {
