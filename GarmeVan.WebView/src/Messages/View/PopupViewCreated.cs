@@ -11,13 +11,13 @@ namespace GarmeVan.WebView.Messages.View {
 		}
 
 		public override void Perform(string messageId, JArray args) {
-			int x = (int)args[0];
-			int y = (int)args[1];
+			int popupViewId = (int)args[0];
+			int popupHandle = (int)args[1];
 			string url = (string)args[2];
 			JObject popupArgs = args[3].Type == JTokenType.Object ? (JObject)args[3] : new JObject();
 
 			if(webView.PopupViewCreated != null) {
-				webView.PopupViewCreated(x, y, url, popupArgs);
+				webView.PopupViewCreated(popupViewId, popupHandle, url, popupArgs);
 			}
 
 			SendResponse(messageId);
