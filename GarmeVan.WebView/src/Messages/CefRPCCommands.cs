@@ -143,9 +143,9 @@ namespace GarmeVan.WebView.Messages
         public T ExecuteMethod<T>(string method, T defaultValue, params JToken[] args)
         {
             var command = WebViewMessageHandler.GetJsonRpcCommand(cefProcess, method, args);
-            var loadMessageId = command.MessageId;
+            var messageId = command.MessageId;
 
-            var responseHandler = new JsonResponseHandler(loadMessageId);
+            var responseHandler = new JsonResponseHandler(messageId);
 
             JObject jsonResult;
 
@@ -157,7 +157,7 @@ namespace GarmeVan.WebView.Messages
                 if (disposed)
                 {
                     var response = new JObject();
-                    response["id"] = loadMessageId;
+                    response["id"] = messageId;
                     response["error"] = "Operation canceled.";
                     return GenerateReponse(defaultValue, response);
                 }

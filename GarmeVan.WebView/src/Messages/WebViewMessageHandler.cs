@@ -202,12 +202,12 @@ namespace GarmeVan.WebView.Messages
         /// </summary>
         internal static Command GetJsonRpcCommand(IProcessStarter cefProcess, string functionName, params JToken[] args)
         {
-            var loadMessageId = cefProcess.NextId;
-            var methodObj = new JObject { ["id"] = loadMessageId.ToString(), ["method"] = functionName, ["params"] = new JArray(args) };
+            var messageId = cefProcess.NextId;
+            var methodObj = new JObject { ["id"] = messageId.ToString(), ["method"] = functionName, ["params"] = new JArray(args) };
             var request = JsonConvert.SerializeObject(methodObj);
             return new Command
             {
-                MessageId = loadMessageId,
+                MessageId = messageId,
                 Request = request
             };
         }
