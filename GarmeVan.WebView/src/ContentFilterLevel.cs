@@ -5,7 +5,6 @@ namespace GarmeVan.WebView
     /// </summary>
     public static class ContentFilterLevel
     {
-        public const int Off = 0;
         public const int NoFilter = 0;
     }
 }

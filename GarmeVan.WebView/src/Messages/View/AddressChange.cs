@@ -32,7 +32,7 @@ namespace GarmeVan.WebView.Messages.View {
 			webView.HandleNavigation(frameUrl, isMainFrame, url, false);
 
 			bool cancelRequest = !webView.IsUrlAllowedByWhiteListFilters(url);
-			if(!cancelRequest && webView.ContentFilterLevel != ContentFilterLevel.Off) {
+			if(!cancelRequest && webView.ContentFilterLevel != ContentFilterLevel.NoFilter) {
 				cancelRequest = !surfRestrictions.IsSchemeAllowed(url, true) ||
 					!surfRestrictions.IsUrlAllowed(webView, frameUrl, url, isMainFrame, true);
 			}
