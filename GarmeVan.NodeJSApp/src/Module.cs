@@ -36,7 +36,7 @@ namespace GarmeVan.NodeJSApp {
 
         public Assembly GetAssembly()
         {
-            return base.GetType().Assembly;
+            return GetType().Assembly;
         }
     }
 }
