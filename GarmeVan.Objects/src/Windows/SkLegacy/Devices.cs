@@ -10,7 +10,7 @@ namespace GarmeVan.Objects.Windows.SkLegacy
         private Contracts.IObjectModel objectModel;
         private Core.Contracts.SkLegacy.IDevices devices;
 
-        private List<string> registerForDeviceDataCallbacks = new List<string>();
+        private List<string> registeredDeviceNames = new List<string>();
         private List<Int32> registerDeviceDataCallbacks = new List<int>();
 
         public Devices(Contracts.IObjectModel objectModel, Core.Contracts.SkLegacy.IDevices devices)
@@ -26,9 +26,9 @@ namespace GarmeVan.Objects.Windows.SkLegacy
 
         public void registerForDeviceData(string deviceName)
         {
-            lock (registerForDeviceDataCallbacks)
+            lock (registeredDeviceNames)
             {
-                registerForDeviceDataCallbacks.Add(deviceName);
+                registeredDeviceNames.Add(deviceName);
                 devices.RegisterDeviceData(deviceName, onValueChanged);
             }
         }
